@@ -1,0 +1,10 @@
+namespace Jalmenex.STEditor.ApplicationLayer
+{
+    public interface IEditorPresenterManager
+    {
+        /// <summary>
+        /// Drops the presenter registered for the given source file.
+        /// </summary>
+        void Remove(string sourceFileId);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Jalmenex.STEditor.ApplicationLayer.Simulation
+{
+    public interface ISwitchEditorToSimulationModeService
+    {
+        void SwitchEditorToSimulationMode(string sourceFileId);
+    }
+}
