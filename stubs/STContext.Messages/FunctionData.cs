@@ -2,19 +2,18 @@
 namespace STContext.Messages;
 
 /// <summary>
-/// A function with its source, documentation and pins. <see cref="InvokedUnitIds"/> lists the units it
+/// A function with its source and documentation. <see cref="InvokedUnitIds"/> lists the units it
 /// uses, or is null when they are not known.
 /// </summary>
 public sealed class FunctionData
 {
     public FunctionData(Guid id, string name, string sourceCode, DocumentationData documentation,
-        IReadOnlyList<PinData> pins, IReadOnlyList<Guid>? invokedUnitIds)
+        IReadOnlyList<Guid>? invokedUnitIds)
     {
         Id = id;
         Name = name;
         SourceCode = sourceCode;
         Documentation = documentation;
-        Pins = pins;
         InvokedUnitIds = invokedUnitIds;
     }
 
@@ -25,8 +24,6 @@ public sealed class FunctionData
     public string SourceCode { get; }
 
     public DocumentationData Documentation { get; }
-
-    public IReadOnlyList<PinData> Pins { get; }
 
     public IReadOnlyList<Guid>? InvokedUnitIds { get; }
 }
