@@ -46,8 +46,8 @@ namespace Jalmenex.STEditor.ApplicationLayer
 
             return unit.Type switch
             {
-                UnitType.FUNCTION => SimulateFunction(sourceFileId, currentTime, currentDateTime),
-                UnitType.FUNCTION_BLOCK => SimulateFunctionBlock(sourceFileId, currentTime, currentDateTime),
+                UnitType.Function => SimulateFunction(sourceFileId, currentTime, currentDateTime),
+                UnitType.FunctionBlock => SimulateFunctionBlock(sourceFileId, currentTime, currentDateTime),
                 _ => throw new ArgumentOutOfRangeException()
             };
         }

@@ -20,12 +20,12 @@ namespace Jalmenex.STEditor.Editor.Errors
                 typeof(EditorNavigateToErrorBehavior),
                 new PropertyMetadata(new TextLocation(), null, OnErrorOffsetChanges));
 
-        public static int GetErrorCaretLocation(DependencyObject obj)
+        public static TextLocation GetErrorCaretLocation(DependencyObject obj)
         {
-            return (int)obj.GetValue(ErrorCaretLocationProperty);
+            return (TextLocation)obj.GetValue(ErrorCaretLocationProperty);
         }
 
-        public static void SetErrorCaretLocation(DependencyObject obj, int value)
+        public static void SetErrorCaretLocation(DependencyObject obj, TextLocation value)
         {
             obj.SetValue(ErrorCaretLocationProperty, value);
         }

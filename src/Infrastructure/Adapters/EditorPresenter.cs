@@ -30,7 +30,6 @@ using StParser.Expressions;
 using Jalmenex.STLanguage.SyntaxTree;
 
 using Jalmenex.STLanguage.Domain.Testing.Simulation;
-using Jalmenex.STEditor.ApplicationLayer.Simulation.Handlers;
 
 namespace Jalmenex.STEditor.Infrastructure.Adapters;
 

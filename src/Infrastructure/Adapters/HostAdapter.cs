@@ -25,6 +25,7 @@ using STContext.Messages.Commands;
 using STContext.Messages.Events;
 using Jalmenex.STEditor.Editor.Errors;
 using UserSourceDocument = Jalmenex.STLanguage.Domain.UserSourceDocument;
+using NavigationData = Jalmenex.STLanguage.Application.BoundaryObjects.NavigationData;
 
 namespace Jalmenex.STEditor.Infrastructure.Adapters
 {
@@ -463,10 +464,10 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
             IEnumerable<UserSourceDocument> functionBlocks = command.FunctionBlocks
                 .Select((f, i) => new UserSourceDocument(f.Document.SourceCode, functionBlockIds[i], f.Document.Name));
 
-            IEnumerable<UserSourceDocument> systemFunctions = command.SystemFunctionBlocks
+            IEnumerable<UserSourceDocument> systemFunctions = command.SystemFunctions
                 .Select(item => new UserSourceDocument(item.SourceCode, Guid.NewGuid().ToString(), item.Name));
 
-            IEnumerable<UserSourceDocument> systemFunctionBlocks = command.SystemFunctions
+            IEnumerable<UserSourceDocument> systemFunctionBlocks = command.SystemFunctionBlocks
                 .Select(item => new UserSourceDocument(item.SourceCode, Guid.NewGuid().ToString(), item.Name));
 
             // Only user functions and function blocks are listed in the result; system units get a
