@@ -18,9 +18,6 @@ public sealed class BehaviorCollection : FreezableCollection<Behavior>
         ((INotifyCollectionChanged)this).CollectionChanged += OnCollectionChanged;
     }
 
-    /// <summary>The object whose behaviors these are, or null while the collection is not attached.</summary>
-    internal DependencyObject? AssociatedObject => _associatedObject;
-
     /// <summary>
     /// Attaches the collection and every behavior in it to <paramref name="dependencyObject"/>. Attaching
     /// again to the same object does nothing; a collection attached elsewhere throws

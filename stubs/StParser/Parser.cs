@@ -10,12 +10,11 @@ namespace StParser;
 /// <summary>What <see cref="Parser.Parse"/> read from one source file.</summary>
 public sealed class ParseResult
 {
-    internal ParseResult(PouStatement? unit, IReadOnlyList<ISyntaxNode> rootNodes, IReadOnlyList<ProgramError> errors, IReadOnlyList<Token> tokens)
+    internal ParseResult(PouStatement? unit, IReadOnlyList<ISyntaxNode> rootNodes, IReadOnlyList<ProgramError> errors)
     {
         Unit = unit;
         RootNodes = rootNodes;
         Errors = errors;
-        Tokens = tokens;
     }
 
     /// <summary>The first FUNCTION or FUNCTION_BLOCK of the file, or null when there is none.</summary>
@@ -26,9 +25,6 @@ public sealed class ParseResult
 
     /// <summary>The syntax errors, in text order.</summary>
     public IReadOnlyList<ProgramError> Errors { get; }
-
-    /// <summary>The tokens read (documentation lines included).</summary>
-    public IReadOnlyList<Token> Tokens { get; }
 }
 
 /// <summary>
@@ -107,7 +103,7 @@ public sealed class Parser
         }
 
         var errors = _errors.OrderBy(error => error.Offset).ToList();
-        return new ParseResult(unit, roots, errors, all);
+        return new ParseResult(unit, roots, errors);
     }
 
     private Token Current => _tokens[_position];
@@ -262,7 +258,6 @@ public sealed class Parser
         if (Current.Type == end)
         {
             Advance();
-            pou.IsClosed = true;
         }
         else if (Current.Type is TokenType.EndFunction or TokenType.EndFunctionBlock)
         {
@@ -417,13 +412,13 @@ public sealed class Parser
                 ranges.Add(new ArrayRange(0, 0));
             }
 
-            return new TypeSyntax(element.Text, element.Span, new ArrayType(elementType, ranges), SpanFrom(array.Span));
+            return new TypeSyntax(element.Span, new ArrayType(elementType, ranges), SpanFrom(array.Span));
         }
 
         if (Current.Type == TokenType.Identifier)
         {
             var name = Advance();
-            return new TypeSyntax(name.Text, name.Span, StType.FromElementaryName(name.Text) ?? new FunctionBlockType(name.Text), name.Span);
+            return new TypeSyntax(name.Span, StType.FromElementaryName(name.Text) ?? new FunctionBlockType(name.Text), name.Span);
         }
 
         Error(Current.Type == TokenType.EndOfFile || Current.Line != Previous.Line ? MissingSpan : Current.Span, "Expected a type name");

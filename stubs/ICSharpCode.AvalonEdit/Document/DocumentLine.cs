@@ -29,7 +29,5 @@ public sealed class DocumentLine : ISegment
 
     public DocumentLine? PreviousLine => _index > 0 ? _lines[_index - 1] : null;
 
-    public DocumentLine? NextLine => _index + 1 < _lines.Length ? _lines[_index + 1] : null;
-
     public override string ToString() => $"[DocumentLine Number={LineNumber} Offset={Offset} Length={Length}]";
 }

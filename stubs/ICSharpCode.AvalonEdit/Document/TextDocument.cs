@@ -94,8 +94,6 @@ public sealed class TextDocument : ITextSource
         return column > documentLine.Length ? documentLine.EndOffset : documentLine.Offset + column - 1;
     }
 
-    public int GetOffset(TextLocation location) => GetOffset(location.Line, location.Column);
-
     public TextLocation GetLocation(int offset)
     {
         var line = GetLineByOffset(offset);

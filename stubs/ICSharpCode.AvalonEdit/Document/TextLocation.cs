@@ -22,9 +22,5 @@ public readonly struct TextLocation : IEquatable<TextLocation>
 
     public override int GetHashCode() => HashCode.Combine(Line, Column);
 
-    public static bool operator ==(TextLocation left, TextLocation right) => left.Equals(right);
-
-    public static bool operator !=(TextLocation left, TextLocation right) => !left.Equals(right);
-
     public override string ToString() => $"(Line {Line}, Col {Column})";
 }

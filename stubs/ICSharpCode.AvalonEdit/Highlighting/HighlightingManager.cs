@@ -8,7 +8,4 @@ public sealed class HighlightingManager : IHighlightingDefinitionReferenceResolv
     }
 
     public static HighlightingManager Instance { get; } = new();
-
-    /// <summary>Always null: this stand-in ships no built-in highlightings.</summary>
-    public IHighlightingDefinition? GetDefinition(string name) => null;
 }

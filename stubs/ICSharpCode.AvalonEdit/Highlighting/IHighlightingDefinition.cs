@@ -1,7 +1,6 @@
-// Stand-in for AvalonEdit's IHighlightingDefinition: a syntax highlighting, known here by its name only.
+// Stand-in for AvalonEdit's IHighlightingDefinition: a syntax highlighting.
 namespace ICSharpCode.AvalonEdit.Highlighting;
 
 public interface IHighlightingDefinition
 {
-    string Name { get; }
 }

@@ -3,5 +3,4 @@ namespace ICSharpCode.AvalonEdit.Highlighting;
 
 public interface IHighlightingDefinitionReferenceResolver
 {
-    IHighlightingDefinition? GetDefinition(string name);
 }

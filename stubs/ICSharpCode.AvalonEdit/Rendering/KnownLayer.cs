@@ -3,8 +3,5 @@ namespace ICSharpCode.AvalonEdit.Rendering;
 
 public enum KnownLayer
 {
-    Background,
     Selection,
-    Text,
-    Caret,
 }

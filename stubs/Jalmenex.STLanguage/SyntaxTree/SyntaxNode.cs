@@ -59,14 +59,4 @@ public sealed class AbstractSyntaxTree
     }
 
     public IReadOnlyList<SyntaxNode> RootNodes { get; }
-
-    /// <summary>Every node, depth first, parents before children.</summary>
-    public IEnumerable<SyntaxNode> AllNodes => RootNodes.SelectMany(Walk);
-
-    /// <summary>The shortest node that holds the character at <paramref name="offset"/> (the first one in depth-first order on a tie), or null.</summary>
-    public SyntaxNode? FindNodeAt(int offset) =>
-        AllNodes.Where(node => node.InnerNode.IsAtPosition(offset))
-            .Aggregate((SyntaxNode?)null, (best, node) => best is null || node.InnerNode.Length < best.InnerNode.Length ? node : best);
-
-    private static IEnumerable<SyntaxNode> Walk(SyntaxNode node) => new[] { node }.Concat(node.Children.SelectMany(Walk));
 }

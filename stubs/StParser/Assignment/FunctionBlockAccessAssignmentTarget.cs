@@ -8,8 +8,6 @@ public interface IFunctionBlockAccessAssignmentTarget
 {
     /// <summary>The name before the dot (the instance).</summary>
     string IdentifierNameBeforeDot { get; }
-
-    string MemberName { get; }
 }
 
 /// <summary>

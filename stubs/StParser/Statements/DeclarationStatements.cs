@@ -61,24 +61,18 @@ public sealed class DeclarationStatement : Statement
 /// <summary>A type as written: a name (<c>UDINT</c>, <c>MyFb</c>) or <c>ARRAY[a..b, ...] OF name</c>.</summary>
 public sealed class TypeSyntax
 {
-    internal TypeSyntax(string name, TextSpan nameSpan, StType type, TextSpan span)
+    internal TypeSyntax(TextSpan nameSpan, StType type, TextSpan span)
     {
-        Name = name;
         NameSpan = nameSpan;
         Type = type;
         Span = span;
     }
 
-    /// <summary>The type name; for an array, the element type name.</summary>
-    public string Name { get; }
-
-    /// <summary>The place of <see cref="Name"/>.</summary>
+    /// <summary>The place of the type name; for an array, of the element type name.</summary>
     public TextSpan NameSpan { get; }
 
     public StType Type { get; }
 
     /// <summary>The place of the whole written type.</summary>
     public TextSpan Span { get; }
-
-    public bool IsArray => Type is ArrayType;
 }

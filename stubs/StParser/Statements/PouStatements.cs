@@ -38,9 +38,6 @@ public abstract class PouStatement : Statement
     /// <summary>Offset of the first token after the declaration sections: where the statements start.</summary>
     public int BodyStart { get; internal set; }
 
-    /// <summary>False when the END_FUNCTION / END_FUNCTION_BLOCK keyword is missing.</summary>
-    public bool IsClosed { get; internal set; }
-
     /// <summary>Every declaration of every section, in text order.</summary>
     public IEnumerable<DeclarationStatement> Declarations => VariableSections.SelectMany(section => section.Declarations);
 

@@ -1,6 +1,5 @@
 // Stand-in for the ST language library: the results of initialising and of compiling the program.
 using Jalmenex.STLanguage.Application.BoundaryObjects;
-using Jalmenex.STLanguage.Domain.Compilation;
 using Jalmenex.STLanguage.Domain.Documentation;
 using StParser;
 
@@ -42,7 +41,7 @@ public sealed class InitialiseBySourcesResponse
 /// One compiled user unit: its statements printed back from the syntax tree, one line per item, in the
 /// normalized form of StParser.SyntaxPrinter.
 /// </summary>
-public sealed record CompiledNetwork(int Number, string SourceFileId, string UnitName, UnitType Type, IReadOnlyList<string> Instructions);
+public sealed record CompiledNetwork(int Number, string SourceFileId, string UnitName, IReadOnlyList<string> Instructions);
 
 /// <summary>The errors of every user unit, and one network per user unit when there are none.</summary>
 public sealed class CompilationResult

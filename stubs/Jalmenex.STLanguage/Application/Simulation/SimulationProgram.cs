@@ -17,7 +17,7 @@ internal static class SimulationProgram
         var networks = units
             .Where(unit => unit.Pou is not null)
             .Select((unit, index) => new SimulationNetwork(
-                new CompiledNetwork(index + 1, unit.SourceFileId, unit.Name, unit.Type, SyntaxPrinter.PrintStatements(unit.Pou!.Body)),
+                new CompiledNetwork(index + 1, unit.SourceFileId, unit.Name, SyntaxPrinter.PrintStatements(unit.Pou!.Body)),
                 unit.Pou!))
             .ToList();
         return new BuildProgramResult(networks,

@@ -48,8 +48,6 @@ public sealed class CompilationUnit : ICompilationUnit
 
     public IReadOnlyList<ProgramError> Errors { get; private set; } = Array.Empty<ProgramError>();
 
-    IEnumerable<ProgramError> ICompilationUnit.Errors => Errors;
-
     public UnitEnvironment Environment { get; }
 
     public AbstractSyntaxTree AST { get; private set; }
@@ -71,9 +69,6 @@ public sealed class CompilationUnit : ICompilationUnit
 
     /// <summary>The existing units this one calls or instantiates, by their declared names (filled by the check).</summary>
     public IReadOnlyList<string> InvokedUnitNames { get; private set; } = Array.Empty<string>();
-
-    /// <summary>Every unit name the statements and declarations name as a function or function block, existing or not.</summary>
-    internal IReadOnlyCollection<string> ReferencedNames { get; private set; } = Array.Empty<string>();
 
     /// <summary>True when an error lies in the header, the documentation or the declaration sections.</summary>
     public bool HasDeclarationErrors => Pou is null || Errors.Any(error => error.Offset < Pou.BodyStart);
@@ -108,11 +103,11 @@ public sealed class CompilationUnit : ICompilationUnit
                 _variables.Where(variable => variable is not LocalVariable and not VariableAsFunctionBlockInstance
                                              && variable.Scope is VariableScope.Input or VariableScope.InOut).ToList(),
                 _variables.OfType<LocalVariable>().ToList(),
-                FunctionDocumentation.From(DocumentationTags.Read(pou.Documentation)), SourceFileId);
+                FunctionDocumentation.From(DocumentationTags.Read(pou.Documentation)));
         }
         else if (Type == UnitType.FunctionBlock && pou is FunctionBlockStatement)
         {
-            FunctionBlock = new FunctionBlockTemplate(pou.HasName ? pou.Name : string.Empty, SourceFileId,
+            FunctionBlock = new FunctionBlockTemplate(pou.HasName ? pou.Name : string.Empty,
                 FunctionBlockDocumentation.From(DocumentationTags.Read(pou.Documentation)), _variables);
         }
     }
@@ -126,7 +121,6 @@ public sealed class CompilationUnit : ICompilationUnit
         var result = new UnitChecker(this, _parse, _lookup.AllUnits).Run();
         Errors = result.Errors;
         Symbols = result.Symbols;
-        ReferencedNames = result.ReferencedNames;
         var before = new HashSet<string>(InvokedUnitNames, StringComparer.OrdinalIgnoreCase);
         InvokedUnitNames = result.InvokedUnitNames;
         if (!before.SetEquals(result.InvokedUnitNames))

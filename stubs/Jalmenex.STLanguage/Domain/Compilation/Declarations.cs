@@ -20,21 +20,18 @@ public interface IFunction
     IEnumerable<LocalVariable> Locals { get; }
 
     FunctionDocumentation Documentation { get; }
-
-    string SourceFileId { get; }
 }
 
 internal sealed class FunctionDeclaration : IFunction
 {
     public FunctionDeclaration(string name, StType type, IReadOnlyList<Variable> arguments, IReadOnlyList<LocalVariable> locals,
-        FunctionDocumentation documentation, string sourceFileId)
+        FunctionDocumentation documentation)
     {
         Name = name;
         Type = type;
         Arguments = arguments;
         Locals = locals;
         Documentation = documentation;
-        SourceFileId = sourceFileId;
     }
 
     public string Name { get; }
@@ -46,24 +43,19 @@ internal sealed class FunctionDeclaration : IFunction
     public IEnumerable<LocalVariable> Locals { get; }
 
     public FunctionDocumentation Documentation { get; }
-
-    public string SourceFileId { get; }
 }
 
 /// <summary>A function block as other units see it: its variables by section and the instances it holds.</summary>
 public sealed class FunctionBlockTemplate
 {
-    internal FunctionBlockTemplate(string name, string sourceFileId, FunctionBlockDocumentation documentation, IReadOnlyList<Variable> variables)
+    internal FunctionBlockTemplate(string name, FunctionBlockDocumentation documentation, IReadOnlyList<Variable> variables)
     {
         Name = name;
-        SourceFileId = sourceFileId;
         Documentation = documentation;
         Variables = variables;
     }
 
     public string Name { get; }
-
-    public string SourceFileId { get; }
 
     public FunctionBlockDocumentation Documentation { get; }
 

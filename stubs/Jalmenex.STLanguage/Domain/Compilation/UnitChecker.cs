@@ -11,7 +11,7 @@ using StParser.Types;
 namespace Jalmenex.STLanguage.Domain.Compilation;
 
 internal sealed record CheckResult(IReadOnlyList<ProgramError> Errors, IReadOnlyList<Symbol> Symbols,
-    IReadOnlyList<string> InvokedUnitNames, IReadOnlyCollection<string> ReferencedNames);
+    IReadOnlyList<string> InvokedUnitNames);
 
 /// <summary>
 /// Checks one unit against the others: syntax errors, the header, the declarations and the documentation,
@@ -31,7 +31,6 @@ internal sealed class UnitChecker
     private readonly List<ProgramError> _errors = new();
     private readonly List<Symbol> _symbols = new();
     private readonly List<string> _invoked = new();
-    private readonly HashSet<string> _referenced = new(StringComparer.OrdinalIgnoreCase);
     private int _loopDepth;
 
     public UnitChecker(CompilationUnit unit, ParseResult? parse, IReadOnlyList<CompilationUnit> all)
@@ -71,7 +70,7 @@ internal sealed class UnitChecker
 
         var errors = _errors.GroupBy(error => error.Offset).Select(group => group.First()).OrderBy(error => error.Offset).ToList();
         return new CheckResult(errors, _symbols.OrderBy(symbol => symbol.Offset).ToList(),
-            _invoked.Distinct(StringComparer.OrdinalIgnoreCase).ToList(), _referenced.ToList());
+            _invoked.Distinct(StringComparer.OrdinalIgnoreCase).ToList());
     }
 
     private void Error(TextSpan span, string message) =>
@@ -233,8 +232,7 @@ internal sealed class UnitChecker
     private void CheckInstanceDeclaration(Variable variable, FunctionBlockType blockType, TypeSyntax typeSyntax)
     {
         var declaration = variable.Declaration;
-        _symbols.Add(new FunctionBlockInstanceDeclarationSymbol(blockType.Name, typeSyntax.NameSpan, FileId, declaration.Name));
-        _referenced.Add(blockType.Name);
+        _symbols.Add(new FunctionBlockInstanceDeclarationSymbol(blockType.Name, typeSyntax.NameSpan, FileId));
         var target = FindFunctionBlockUnit(blockType.Name);
         if (target is null)
         {
@@ -734,7 +732,6 @@ internal sealed class UnitChecker
 
     private StType? CheckCall(string name, TextSpan nameSpan, IReadOnlyList<CallArgument> arguments)
     {
-        _referenced.Add(name);
         _symbols.Add(new FunctionInvocationSymbol(name, nameSpan, FileId));
         var target = FindFunctionUnit(name);
         if (target?.Function is not { } function)

@@ -47,8 +47,6 @@ public sealed class UnitEnvironment
     /// <summary>The function with that name (any case), or null.</summary>
     public IFunction? GetFunction(string name) => GetAllFunctions().FirstOrDefault(function => Same(function.Name, name));
 
-    public SystemConstant? GetConstant(string name) => SystemConstants.Find(name);
-
     private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 
     private sealed record BodyVariable(string Name, StType Type, string Description, VariableScope Scope) : IVariable;

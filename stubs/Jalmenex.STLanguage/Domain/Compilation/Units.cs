@@ -2,7 +2,6 @@
 using DomainTemplates;
 using Jalmenex.STLanguage.SyntaxTree;
 using Jalmenex.STLanguage.Domain.SyntaxTree.Symbols;
-using StParser;
 
 namespace Jalmenex.STLanguage.Domain.Compilation;
 
@@ -11,19 +10,12 @@ public enum UnitType
 {
     Function,
     FunctionBlock,
-    Program,
 }
 
 /// <summary>A compiled unit as the snippet providers and the editor see it.</summary>
 public interface ICompilationUnit
 {
-    string SourceFileId { get; }
-
     string Name { get; }
-
-    UnitType Type { get; }
-
-    IEnumerable<ProgramError> Errors { get; }
 
     /// <summary>What the unit can name: every function and function block, its own variables, the system constants.</summary>
     UnitEnvironment Environment { get; }

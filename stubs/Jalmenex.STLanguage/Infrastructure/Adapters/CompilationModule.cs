@@ -187,7 +187,7 @@ public sealed class CompilationModule : ICompilationModule
             var errors = userUnits.SelectMany(unit => unit.Errors).ToList();
             var networks = errors.Count > 0
                 ? new List<CompiledNetwork>()
-                : userUnits.Select((unit, index) => new CompiledNetwork(index + 1, unit.SourceFileId, unit.Name, unit.Type,
+                : userUnits.Select((unit, index) => new CompiledNetwork(index + 1, unit.SourceFileId, unit.Name,
                     SyntaxPrinter.PrintStatements(unit.Pou?.Body ?? Array.Empty<StParser.Statements.Statement>()))).ToList();
             return new CompilationResult(errors, networks);
         }

@@ -42,7 +42,7 @@ public enum SnippetType
 /// insertion start (k+1 puts the caret after the first k characters), <see cref="Length"/> the number of
 /// columns selected, <see cref="Row"/> the line offset from the insertion line.
 /// </summary>
-public readonly struct SelectionRange : IEquatable<SelectionRange>
+public readonly struct SelectionRange
 {
     public SelectionRange(int start, int length = 0, int row = 0)
     {
@@ -63,10 +63,4 @@ public readonly struct SelectionRange : IEquatable<SelectionRange>
         length = Length;
         row = Row;
     }
-
-    public bool Equals(SelectionRange other) => Start == other.Start && Length == other.Length && Row == other.Row;
-
-    public override bool Equals(object? obj) => obj is SelectionRange other && Equals(other);
-
-    public override int GetHashCode() => HashCode.Combine(Start, Length, Row);
 }

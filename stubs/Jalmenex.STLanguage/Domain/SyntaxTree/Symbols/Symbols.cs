@@ -6,9 +6,6 @@ namespace Jalmenex.STLanguage.Domain.SyntaxTree.Symbols;
 /// <summary>A name at a place in a source file. Line and column are 1-based.</summary>
 public interface ISymbol
 {
-    /// <summary>The name as written at this place.</summary>
-    string Name { get; }
-
     int Line { get; }
 
     int Column { get; }
@@ -86,15 +83,12 @@ public sealed class FunctionResultSymbol : Symbol
 /// </summary>
 public sealed class FunctionBlockInstanceDeclarationSymbol : Symbol
 {
-    public FunctionBlockInstanceDeclarationSymbol(string templateName, TextSpan span, string parentSourceFileId, string instanceName)
+    public FunctionBlockInstanceDeclarationSymbol(string templateName, TextSpan span, string parentSourceFileId)
         : base(templateName, span, parentSourceFileId)
     {
-        InstanceName = instanceName;
     }
 
     public string TemplateName => Name;
-
-    public string InstanceName { get; }
 }
 
 /// <summary>The name of a variable in its declaration.</summary>
