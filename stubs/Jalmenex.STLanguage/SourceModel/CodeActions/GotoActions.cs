@@ -3,10 +3,10 @@ using Jalmenex.STLanguage.Application;
 
 namespace Jalmenex.STLanguage.SourceModel.CodeActions;
 
-/// <summary>Go to where the element under the caret is declared. Line and column are 1-based.</summary>
-public sealed class GotoDefinitionAction : CodeAction
+/// <summary>Go to a place in a source file. Line and column are 1-based.</summary>
+public abstract class GotoAction : CodeAction
 {
-    public GotoDefinitionAction(int line, int column, int length, string sourceFile)
+    protected GotoAction(int line, int column, int length, string sourceFile)
     {
         Line = line;
         Column = column;
@@ -20,26 +20,14 @@ public sealed class GotoDefinitionAction : CodeAction
 
     public int Length { get; }
 
-    /// <summary>The source file id holding the declaration.</summary>
+    /// <summary>The id of the source file the place is in.</summary>
     public string SourceFile { get; }
 }
 
-/// <summary>Go to one usage of the element under the caret. Line and column are 1-based.</summary>
-public sealed class GotoUsageAction : CodeAction
-{
-    public GotoUsageAction(int line, int column, int length, string sourceFile)
-    {
-        Line = line;
-        Column = column;
-        Length = length;
-        SourceFile = sourceFile;
-    }
+/// <summary>Go to where the element under the caret is declared.</summary>
+public sealed class GotoDefinitionAction(int line, int column, int length, string sourceFile)
+    : GotoAction(line, column, length, sourceFile);
 
-    public int Line { get; }
-
-    public int Column { get; }
-
-    public int Length { get; }
-
-    public string SourceFile { get; }
-}
+/// <summary>Go to one usage of the element under the caret.</summary>
+public sealed class GotoUsageAction(int line, int column, int length, string sourceFile)
+    : GotoAction(line, column, length, sourceFile);
