@@ -455,21 +455,15 @@ public sealed class Parser
     {
         var open = Advance();
         var elements = new List<Expression>();
-        if (Current.Type != TokenType.RightBracket)
+        if (Current.Type == TokenType.RightBracket)
         {
-            while (true)
-            {
-                elements.Add(ParseExpression());
-                if (Current.Type != TokenType.Comma)
-                {
-                    break;
-                }
-
-                Advance();
-            }
+            Advance();
+        }
+        else
+        {
+            elements = ParseExpressionsToBracket();
         }
 
-        Expect(TokenType.RightBracket, "']'");
         return new ArrayInitializerExpression { Elements = elements, Span = SpanFrom(open.Span) };
     }
 
@@ -701,10 +695,16 @@ public sealed class Parser
     private List<Expression> ParseIndexes()
     {
         Advance();
-        var indexes = new List<Expression>();
+        return ParseExpressionsToBracket();
+    }
+
+    /// <summary>Comma-separated expressions up to and including the closing ']'.</summary>
+    private List<Expression> ParseExpressionsToBracket()
+    {
+        var expressions = new List<Expression>();
         while (true)
         {
-            indexes.Add(ParseExpression());
+            expressions.Add(ParseExpression());
             if (Current.Type != TokenType.Comma)
             {
                 break;
@@ -714,7 +714,7 @@ public sealed class Parser
         }
 
         Expect(TokenType.RightBracket, "']'");
-        return indexes;
+        return expressions;
     }
 
     private IfStatement ParseIf()
