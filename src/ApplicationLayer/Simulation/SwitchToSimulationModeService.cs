@@ -321,10 +321,10 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
         }
 
         /// <summary>
-        /// The element count is the sum of the range lengths, not their product. For [1..3, 0..4]
-        /// it gives 3 + 5 = 8, and a single range 0..9 gives 10.
+        /// The element count is the product of the range lengths. For [1..3, 0..4]
+        /// it gives 3 * 5 = 15, and a single range 0..9 gives 10.
         /// </summary>
-        internal static int GetArrayElementsCount(ArrayType arrayType) => arrayType.Ranges.Sum(arrayRange => arrayRange.End - arrayRange.Start + 1);
+        internal static int GetArrayElementsCount(ArrayType arrayType) => arrayType.Ranges.Aggregate(1, (count, arrayRange) => count * (arrayRange.End - arrayRange.Start + 1));
 
         internal static BaseSimulationFunctionBlockVariable CreateFbVariable(CompilationUnit unit, FunctionBlockTemplateVariable variable, int fbInstanceId)
             => new SimulationFunctionBlockVariable(variable.GetVariableDefaultValue()!,

@@ -54,11 +54,9 @@ internal sealed class MultiSelectionRenderer : IBackgroundRenderer
             foreach (var segment in SelectionSegments)
             {
                 geoBuilder.AddSegment(textView, segment);
-
-                // The builder is never reset, so each pass redraws every earlier segment as well.
-                // The pen is passed as null, so no border is drawn.
-                drawingContext.DrawGeometry(backgroundBrush, null, geoBuilder.CreateGeometry());
             }
+
+            drawingContext.DrawGeometry(backgroundBrush, activeBorderPen, geoBuilder.CreateGeometry());
         }
     }
 }

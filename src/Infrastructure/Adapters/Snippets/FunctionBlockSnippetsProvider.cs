@@ -81,7 +81,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Snippets
         {
             return new SnippetCompletionData(functionBlock.Name, CreateFbDescription(functionBlock),
                 SelectImageFromType(SnippetType.FunctionBlock),
-                new SelectionRange(functionBlock.Name.Length + 2), new[] { functionBlock.Name ?? string.Empty });
+                new SelectionRange(functionBlock.Name.Length + 1), new[] { functionBlock.Name ?? string.Empty });
         }
 
         #endregion

@@ -168,7 +168,7 @@ internal sealed class ArrayVariableViewModel<T> : BaseVariableViewModel
         IsChangedByUser = false;
         // Nothing to reset when unpinned and both value copies already match the defaults; only
         // the state colour is refreshed.
-        if (!IsFixed && _userValues.SequenceEqual(_defaultValues) && Values.SequenceEqual(_defaultValues))
+        if (!IsPartiallyFixed && _userValues.SequenceEqual(_defaultValues) && Values.SequenceEqual(_defaultValues))
         {
             OnPropertyChanged(nameof(State));
             return;

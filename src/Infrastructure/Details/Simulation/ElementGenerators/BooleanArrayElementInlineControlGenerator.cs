@@ -37,18 +37,18 @@ internal sealed class BooleanArrayElementInlineControlGenerator : BaseLineElemen
                 return;
             }
 
-            BooleanVariableValueEditor editor = new BooleanVariableValueEditor
-            {
-                DataContext = editorViewModel
-            };
-            SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
             // The index is read once, so both updates use the same element even if the view model
             // changes meanwhile.
             int elementIndex = viewModel.ElementIndex;
             editorViewModel.Value = viewModel.ElementValue;
             editorViewModel.IsFixed = viewModel.IsFixed;
             editorViewModel.VariableName = $"{viewModel.VariableName}[{elementIndex}]";
+            BooleanVariableValueEditor editor = new BooleanVariableValueEditor
+            {
+                DataContext = editorViewModel
+            };
+            SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
+
             bool? dialogResult = editor.ShowDialog();
 
             if (dialogResult != true)

@@ -34,14 +34,13 @@ internal sealed class BooleanVariableElementGenerator: BaseLineElementGenerator
 
         control.PreviewMouseDown += (_, _) =>
         {
+            editorViewModel.Value = viewModel.Value;
+            editorViewModel.IsFixed = viewModel.IsFixed;
             var editor = new BooleanVariableValueEditor { DataContext = editorViewModel };
 
             // A fixed size from the editor view model is enough here, so the dialog is positioned
             // before it is shown.
             SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
-            editorViewModel.Value = viewModel.Value;
-            editorViewModel.IsFixed = viewModel.IsFixed;
 
             var result = editor.ShowDialog();
             if (result != true)

@@ -47,10 +47,6 @@ internal sealed class DateTimeArrayElementInlineControlGenerator: BaseLineElemen
                 return;
             }
 
-            var editor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
-
-            SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
             // The index is captured before the dialog, so the write-back goes to the element that
             // was shown even if ElementIndex changes while it is open.
             var initialIndex = viewModel.ElementIndex;
@@ -58,6 +54,9 @@ internal sealed class DateTimeArrayElementInlineControlGenerator: BaseLineElemen
             editorViewModel.Value = viewModel.ElementValue;
             editorViewModel.IsFixed = viewModel.IsFixed;
             editorViewModel.VariableName = $"{viewModel.VariableName}[{initialIndex}]";
+            var editor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
+
+            SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
             var result = editor.ShowDialog();
             if (result != true)

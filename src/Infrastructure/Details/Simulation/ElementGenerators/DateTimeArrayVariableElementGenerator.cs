@@ -22,11 +22,7 @@ internal sealed class DateTimeArrayVariableElementGenerator: BaseLineElementGene
 {
     internal override Regex ElementRegex => new Regex("<DateTimeArrayVariable>([\\.\\/\\w\\d]+)</DateTimeArrayVariable>", RegexOptions.IgnoreCase);
 
-    /// <summary>
-    /// The input pattern here also matches hours, minutes and seconds letters but not '-' or ':',
-    /// unlike the scalar and element generators.
-    /// </summary>
-    private const string InputPattern = "[^0-9#TtDdHhMmSs]+";
+    private const string InputPattern = "[^0-9#TtDd\\-:]+";
 
     public override VisualLineElement? ConstructElement(int offset)
     {

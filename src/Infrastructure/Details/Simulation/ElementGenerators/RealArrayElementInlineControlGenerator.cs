@@ -52,13 +52,6 @@ internal sealed class RealArrayElementInlineControlGenerator : BaseLineElementGe
                                             return;
                                         }
 
-                                        var editor = new NumericVariableValueEditor(InputPattern)
-                                                     {
-                                                         DataContext = editorViewModel,
-                                                     };
-
-                                        SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
                                         // The index is read once, so the name shown and the
                                         // write-back both use the index at the moment of the
                                         // click, even if it changes while the dialog is open.
@@ -66,6 +59,12 @@ internal sealed class RealArrayElementInlineControlGenerator : BaseLineElementGe
                                         editorViewModel.Value = viewModel.ElementValue;
                                         editorViewModel.IsFixed = viewModel.IsFixed;
                                         editorViewModel.VariableName = $"{viewModel.VariableName}[{elementIndex}]";
+                                        var editor = new NumericVariableValueEditor(InputPattern)
+                                                     {
+                                                         DataContext = editorViewModel,
+                                                     };
+
+                                        SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
                                         if (editor.ShowDialog() != true)
                                         {

@@ -34,6 +34,8 @@ internal sealed class RealVariableElementGenerator : BaseLineElementGenerator
 
         control.PreviewMouseDown += (_, _) =>
                                     {
+                                        editorViewModel.Value = viewModel.Value;
+                                        editorViewModel.IsFixed = viewModel.IsFixed;
                                         var editor = new NumericVariableValueEditor(InputPattern)
                                                      {
                                                          DataContext = editorViewModel,
@@ -42,9 +44,6 @@ internal sealed class RealVariableElementGenerator : BaseLineElementGenerator
                                         // Positioning uses the editor view model's preset size,
                                         // since this dialog does not wait for rendering.
                                         SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
-                                        editorViewModel.Value = viewModel.Value;
-                                        editorViewModel.IsFixed = viewModel.IsFixed;
 
                                         if (editor.ShowDialog() != true)
                                         {

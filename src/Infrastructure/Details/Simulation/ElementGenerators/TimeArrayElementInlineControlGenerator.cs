@@ -50,19 +50,18 @@ internal sealed class TimeArrayElementInlineControlGenerator : BaseLineElementGe
                                             return;
                                         }
 
-                                        var editor = new NumericVariableValueEditor(InputPattern)
-                                                     {
-                                                         DataContext = editorViewModel,
-                                                     };
-
-                                        SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
                                         // The index is captured before the dialog opens, so the
                                         // write-back goes to the element that was shown.
                                         int elementIndex = viewModel.ElementIndex;
                                         editorViewModel.Value = viewModel.ElementValue;
                                         editorViewModel.IsFixed = viewModel.IsFixed;
                                         editorViewModel.VariableName = $"{viewModel.VariableName}[{elementIndex}]";
+                                        var editor = new NumericVariableValueEditor(InputPattern)
+                                                     {
+                                                         DataContext = editorViewModel,
+                                                     };
+
+                                        SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
                                         if (editor.ShowDialog() != true)
                                         {

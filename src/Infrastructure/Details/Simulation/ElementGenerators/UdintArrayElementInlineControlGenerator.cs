@@ -44,9 +44,6 @@ internal class UdintArrayElementInlineControlGenerator : BaseLineElementGenerato
                 return;
             }
 
-            var valueEditor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
-            SetValueEditorPosition(valueEditor, variableElement, editorViewModel.Width, editorViewModel.Height);
-
             // The index is captured once so the write-back targets the same element the dialog
             // showed, even if the view model's index changes while the dialog is open.
             int elementIndex = viewModel.ElementIndex;
@@ -55,6 +52,8 @@ internal class UdintArrayElementInlineControlGenerator : BaseLineElementGenerato
             editorViewModel.IsFixed = viewModel.IsFixed;
             // The dialog title shows the indexed name, for example "Arr[3]" for index 3.
             editorViewModel.VariableName = $"{viewModel.VariableName}[{elementIndex}]";
+            var valueEditor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
+            SetValueEditorPosition(valueEditor, variableElement, editorViewModel.Width, editorViewModel.Height);
 
             if (valueEditor.ShowDialog() == true)
             {

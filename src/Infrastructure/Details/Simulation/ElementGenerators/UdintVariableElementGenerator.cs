@@ -43,11 +43,10 @@ internal sealed class UdintVariableElementGenerator : BaseLineElementGenerator
         // The shared editor view model is refreshed from the live value on each open.
         variableElement.PreviewMouseDown += (_, _) =>
         {
-            var valueEditor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
-            SetValueEditorPosition(valueEditor, variableElement, editorViewModel.Width, editorViewModel.Height);
-
             editorViewModel.Value = viewModel.Value;
             editorViewModel.IsFixed = viewModel.IsFixed;
+            var valueEditor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
+            SetValueEditorPosition(valueEditor, variableElement, editorViewModel.Width, editorViewModel.Height);
 
             // Cancel leaves both pin state and value untouched. On confirm the pin state is
             // applied before the user value.
