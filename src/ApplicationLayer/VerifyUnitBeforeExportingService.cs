@@ -19,7 +19,7 @@ internal class VerifyUnitBeforeExportingService {
     /// </summary>
     public VerifyUnitBeforeExportingResponce Verify(string ownerUnitId) {
         var ownerUnit = _unitRepository.LoadBySourceFileId(ownerUnitId) ?? throw new InvalidOperationException();
-        CompilationUnit[] allNestedUnits = GetAllNestedUnits(ownerUnitId).ToArray();
+        CompilationUnit[] allNestedUnits = GetAllNestedUnits(ownerUnitId, new HashSet<CompilationUnit> { ownerUnit }).ToArray();
         var units = Enumerable.Repeat(ownerUnit, 1).Concat(allNestedUnits);
         var filteredUnits = units.Where(item => item.Errors.Any());
         var unitIds = filteredUnits.Select(item => item.SourceFileId);
@@ -27,16 +27,17 @@ internal class VerifyUnitBeforeExportingService {
     }
 
     /// <summary>
-    /// Recursive depth-first walk; a unit invoked from several places is yielded once per path, so
-    /// ids can repeat. A cycle of invocations would recurse without end.
+    /// Recursive depth-first walk; a unit already visited is skipped, so a unit invoked from
+    /// several places is yielded once and a cycle of invocations ends the walk.
     /// </summary>
-    IEnumerable<CompilationUnit> GetAllNestedUnits(string ownerUnitId) {
+    IEnumerable<CompilationUnit> GetAllNestedUnits(string ownerUnitId, HashSet<CompilationUnit> visitedUnits) {
         var invoked = _unitRepository.LoadNestedInvokedUnits(ownerUnitId);
         
         foreach (var unit in invoked) {
+            if (!visitedUnits.Add(unit)) continue;
             yield return unit;
 
-            foreach (var nested in GetAllNestedUnits(unit.SourceFileId)) {
+            foreach (var nested in GetAllNestedUnits(unit.SourceFileId, visitedUnits)) {
                 yield return nested;
             }
         }

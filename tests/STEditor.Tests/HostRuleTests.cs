@@ -70,12 +70,18 @@ public class HostRuleTests
     }
 
     [Fact]
-    public void VerifyBeforeExporting_FindsAUnitWithErrorsTwoLevelsDown()
+    public void VerifyBeforeExporting_FindsAUnitWithErrorsTwoLevelsDown_ListsEachOnce_FollowsACycle()
     {
-        var ids = _host.Initialize([HostCommandTests.BrokenScale], [Sources.Counter, Sources.Station]);
+        var ids = _host.Initialize([HostCommandTests.BrokenScale, Twice, Call("Pair", "Twice(x) + Scale(x, 1)"),
+            Call("Ping", "Pong(x)"), Call("Pong", "Ping(x)")], [Sources.Counter, Sources.Station]);
 
+        Assert.Equal([ids[0]], HostCommandTests.Verify(_host, ids[6]));
         Assert.Equal([ids[0]], HostCommandTests.Verify(_host, ids[2]));
+        Assert.Equal([ids[3], ids[4]], HostCommandTests.Verify(_host, ids[3]));
     }
+
+    private static string Call(string name, string body) =>
+        $"FUNCTION {name} : UDINT\nVAR_INPUT\n    x : UDINT;\nEND_VAR\n{name} := {body};\nEND_FUNCTION";
 
     [Fact]
     public void EditSourceCode_ReplacesSelectionsInOtherFilesAndStoresTheirDocuments()

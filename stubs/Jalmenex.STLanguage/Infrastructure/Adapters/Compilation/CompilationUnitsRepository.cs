@@ -55,7 +55,7 @@ public sealed class CompilationUnitsRepository : IUnitRepository, IUnitCollectio
 
         return unit.InvokedUnitNames
             .SelectMany(name => all.Where(candidate => Same(candidate.Name, name)))
-            .Where(candidate => candidate != unit && !Reaches(all, candidate, unit))
+            .Where(candidate => candidate != unit)
             .Distinct()
             .ToList();
     }
@@ -102,36 +102,6 @@ public sealed class CompilationUnitsRepository : IUnitRepository, IUnitCollectio
         {
             _units.Clear();
         }
-    }
-
-    /// <summary>True when <paramref name="target"/> can be reached from <paramref name="start"/> through invocations.</summary>
-    private static bool Reaches(IReadOnlyList<CompilationUnit> all, CompilationUnit start, CompilationUnit target)
-    {
-        var visited = new HashSet<CompilationUnit>();
-        var queue = new Queue<CompilationUnit>(new[] { start });
-        while (queue.Count > 0)
-        {
-            var unit = queue.Dequeue();
-            if (unit == target)
-            {
-                return true;
-            }
-
-            if (!visited.Add(unit))
-            {
-                continue;
-            }
-
-            foreach (var name in unit.InvokedUnitNames)
-            {
-                foreach (var next in all.Where(candidate => Same(candidate.Name, name)))
-                {
-                    queue.Enqueue(next);
-                }
-            }
-        }
-
-        return false;
     }
 
     private static bool Same(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
