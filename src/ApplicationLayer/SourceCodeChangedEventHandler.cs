@@ -55,13 +55,13 @@ public class SourceCodeChangedEventHandler {
         var cancellationToken = cancellationTokenSource.Token;
 
         try {
-            await _delayService.Delay(50, cancellationToken);
-            if (cancellationToken.IsCancellationRequested) {
+            // Skips recompiling while the presenter is applying its own update.
+            if (_editorPresenter.IsUpdateInProgress) {
                 return;
             }
 
-            // Skips recompiling while the presenter is applying its own update.
-            if (_editorPresenter.IsUpdateInProgress) {
+            await _delayService.Delay(50, cancellationToken);
+            if (cancellationToken.IsCancellationRequested) {
                 return;
             }
 

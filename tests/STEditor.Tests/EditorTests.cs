@@ -58,7 +58,7 @@ public class EditorTests
     }
 
     [Fact]
-    public async Task SourceCodeChanged_QuickChanges_CompileOnceWithTheLastText()
+    public async Task SourceCodeChanged_QuickChanges_CompileOnceWithTheLastText_ThePresentersOwnUpdateNotAgain()
     {
         var language = new Language([Sources.Scale], []);
         var (spy, delay, id) = (new Spy(), new ManualDelay(), language.Ids[0]);
@@ -73,6 +73,14 @@ public class EditorTests
         Assert.Equal([id], spy.UpdatedUnits);
         Assert.Equal((texts[^1], texts[^1]),
             (language.Units.LoadBySourceFileId(id)!.Code, language.Documents.LoadByFileId(id)!.Code));
+
+        // The presenter raises the flag only while it applies its own update, which it compiles itself.
+        spy.IsUpdateInProgress = true;
+        var update = handler.Handle(new SourceCodeChangedEventArgs(texts[0], id, "", 0));
+        spy.IsUpdateInProgress = false;
+        delay.Release();
+        await update;
+        Assert.Equal([id], spy.UpdatedUnits);
     }
 
     [Fact]
@@ -292,7 +300,7 @@ public class EditorTests
             ShownSnippets.Add((node, newText, code));
 
         public TextDocument EditorText { get; } = new("");
-        public bool IsUpdateInProgress => false;
+        public bool IsUpdateInProgress { get; set; }
         public void NavigateTo(NavigationData data) { }
         public void UpdateErrors(IEnumerable<ProgramError> errors) { }
         public void SelectCodeSegments(IEnumerable<TextSegment> local, IEnumerable<TextSelectionsInFile> others) { }
