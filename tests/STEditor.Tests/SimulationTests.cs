@@ -88,6 +88,47 @@ public class SimulationTests
         Assert.Empty(errors.Errors);
     }
 
+    // the simulator's arrays, DT and TIME, and the reset of pins
+
+    [Fact]
+    public void SimulationStep_ArraysHoldTheProductOfTheirRanges_DtAndTimeKeepTheirUnits_ResetUnpinsAPartlyPinnedArray()
+    {
+        const string stamp = """
+            FUNCTION Stamp : DT
+            VAR_INPUT
+                at : DT;
+                since : DT;
+                grid : ARRAY[1..2, 0..2] OF UDINT;
+            END_VAR
+            VAR
+                cells : ARRAY[0..1, 0..2] OF UDINT;
+                gap : TIME;
+            END_VAR
+            grid[2, 2] := 5;
+            cells[1, 2] := 7;
+            gap := at - since;
+            Stamp := at + T#2s;
+            END_FUNCTION
+            """;
+        var host = new Host();
+        var id = host.Initialize([stamp], [])[0];
+        host.Send(new OpenFunctionCommand(id, 1, 1, 1, 1));
+        host.Send<SuccessfulResult>(new SwitchToSimulationModeCommand());
+        var presenter = Presenter(host, id);
+        var grid = (ArrayVariableViewModel<uint>)Variable(presenter, "grid");
+
+        grid.UpdateElementFixation(true, grid.ArrayStartIndex);
+        host.Send<SuccessfulResult>(new ResetSimulationCommand(id));
+        Assert.DoesNotContain(true, grid.Fixation);
+
+        Edit(presenter, "at", 100u);
+        Edit(presenter, "since", 40u);
+        Step(host, id);
+        Assert.Equal([0u, 0u, 0u, 0u, 0u, 5u], grid.Values);
+        Assert.Equal([0u, 0u, 0u, 0u, 0u, 7u], ((ArrayVariableViewModel<uint>)Variable(presenter, "cells")).Values);
+        Assert.Equal((60000u, 102u), (Value(presenter, "gap"), Value(presenter, "Stamp")));
+    }
+
     // the error check before the switch
 
     [Fact]
@@ -229,6 +270,8 @@ public class SimulationTests
     /// <summary>Enters a value as the value view model's editor does.</summary>
     private static void Edit<T>(EditorPresenter presenter, string name, T value) where T : struct =>
         ((VariableViewModel<T>)Variable(presenter, name)).UserValue = value;
+
+    private static uint Value(EditorPresenter presenter, string name) => ((VariableViewModel<uint>)Variable(presenter, name)).Value;
 
     private static string[] Shown(EditorPresenter presenter, params string[] names) =>
         names.Select(name => Variable(presenter, name).DisplayedValue).ToArray();

@@ -10,8 +10,9 @@ public static class ConstantValues
     /// <summary>The type of names whose declared type is missing or unreadable.</summary>
     public static readonly StType UnknownType = new("?");
 
-    /// <summary>The number of elements of an array: the sum of its range lengths.</summary>
-    public static int ElementCount(ArrayType arrayType) => arrayType.Ranges.Sum(range => Math.Max(0, range.End - range.Start + 1));
+    /// <summary>The number of elements of an array: the product of its range lengths.</summary>
+    public static int ElementCount(ArrayType arrayType) =>
+        (int)Math.Min(int.MaxValue, arrayType.Ranges.Aggregate(1L, (count, range) => count * Math.Max(0, range.End - range.Start + 1)));
 
     /// <summary>The zero of a type; null for a function block type.</summary>
     public static object? Zero(StType type)

@@ -838,7 +838,7 @@ internal sealed class UnitChecker
         }
     }
 
-    private static StType ArithmeticResult(BinaryOperator @operator, StType left, StType right)
+    internal static StType ArithmeticResult(BinaryOperator @operator, StType left, StType right)
     {
         if (left == StType.Real || right == StType.Real) return StType.Real;
         if (@operator == BinaryOperator.Subtract && left == StType.DateTimeSince2000 && right == StType.DateTimeSince2000) return StType.Time;

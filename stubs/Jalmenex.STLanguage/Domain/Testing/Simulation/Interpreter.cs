@@ -358,7 +358,8 @@ internal sealed class Interpreter
             case UnaryExpression unary:
                 return Unary(unary.Operator, Evaluate(unary.Operand, frame));
             case BinaryExpression binary:
-                return Binary(binary.Operator, Evaluate(binary.Left, frame), Evaluate(binary.Right, frame));
+                return Binary(binary.Operator, Evaluate(binary.Left, frame), Evaluate(binary.Right, frame),
+                    TypeOf(binary.Left, frame), TypeOf(binary.Right, frame));
             case FunctionCallExpression call:
                 return CallFunction(call.Name, call.Arguments, frame);
             case IdentifierArrayVariableAccessByDotExpression memberElement:
@@ -386,6 +387,24 @@ internal sealed class Interpreter
                 throw new SimulationException($"The expression '{expression}' cannot be evaluated");
         }
     }
+
+    /// <summary>The type of an expression's value, as far as the DT and TIME arithmetic needs it; null when unknown.</summary>
+    private StType? TypeOf(Expression expression, Frame frame) => expression switch
+    {
+        LiteralExpression literal => literal.Type,
+        ParenthesizedExpression parenthesized => TypeOf(parenthesized.Inner, frame),
+        UnaryExpression unary => TypeOf(unary.Operand, frame),
+        BinaryExpression binary => UnitChecker.ArithmeticResult(binary.Operator,
+            TypeOf(binary.Left, frame) ?? StType.AnyNumber, TypeOf(binary.Right, frame) ?? StType.AnyNumber),
+        FunctionCallExpression call => (FindUnit(call.Name, wantFunctionBlock: false).Pou as FunctionStatement)?.ReturnType?.Type,
+        IdentifierArrayVariableAccessByDotExpression memberElement =>
+            FindMember(frame, memberElement.IdentifierNameBeforeDot, memberElement.MemberName).ArrayType?.ElementType,
+        IdentifierVariableAccessByDotExpression member => FindMember(frame, member.IdentifierNameBeforeDot, member.MemberName).Type,
+        FunctionBlockAccessAssignmentTarget access => FindMember(frame, access.IdentifierNameBeforeDot, access.MemberName).Type,
+        ArrayElementExpression element => FindCell(frame, element.Name).ArrayType?.ElementType,
+        VariableExpression variable => frame.Variables.GetValueOrDefault(variable.Name)?.Type,
+        _ => null
+    };
 
     private static Cell FindCell(Frame frame, string name) =>
         frame.Variables.TryGetValue(name, out var cell) ? cell : throw new SimulationException($"Unknown variable {name}");
@@ -461,7 +480,7 @@ internal sealed class Interpreter
         _ => -AsLong(operand)
     };
 
-    private static object Binary(BinaryOperator op, object left, object right)
+    private static object Binary(BinaryOperator op, object left, object right, StType? leftType, StType? rightType)
     {
         switch (op)
         {
@@ -509,6 +528,15 @@ internal sealed class Interpreter
         }
 
         long a = AsLong(left), b = AsLong(right);
+        // DT counts seconds and TIME milliseconds: a TIME moves a DT by its whole seconds, and the
+        // difference of two DTs is a TIME.
+        if (op is BinaryOperator.Add or BinaryOperator.Subtract)
+        {
+            if (op == BinaryOperator.Subtract && leftType == StType.DateTimeSince2000 && rightType == StType.DateTimeSince2000) return unchecked((a - b) * 1000);
+            if (leftType == StType.DateTimeSince2000 && rightType == StType.Time) b /= 1000;
+            if (leftType == StType.Time && rightType == StType.DateTimeSince2000) a /= 1000;
+        }
+
         return unchecked(op switch
         {
             BinaryOperator.Add => a + b,
