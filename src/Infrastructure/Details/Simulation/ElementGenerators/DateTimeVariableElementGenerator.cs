@@ -39,14 +39,13 @@ internal sealed class DateTimeVariableElementGenerator: BaseLineElementGenerator
 
         control.PreviewMouseDown += (_, _) =>
         {
+            editorViewModel.Value = viewModel.Value;
+            editorViewModel.IsFixed = viewModel.IsFixed;
             var editor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
 
             // The dialog is placed by the view model's fixed size before showing, since a single
             // value editor does not resize with content.
             SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
-
-            editorViewModel.Value = viewModel.Value;
-            editorViewModel.IsFixed = viewModel.IsFixed;
 
             var result = editor.ShowDialog();
             if (result != true)

@@ -48,11 +48,10 @@ internal sealed class TimeVariableElementGenerator : BaseLineElementGenerator
         // model on every open rather than keeping stale dialog state.
         variableElement.PreviewMouseDown += (_, _) =>
         {
-            var valueEditor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
-            SetValueEditorPosition(valueEditor, variableElement, editorViewModel.Width, editorViewModel.Height);
-
             editorViewModel.Value = viewModel.Value;
             editorViewModel.IsFixed = viewModel.IsFixed;
+            var valueEditor = new NumericVariableValueEditor(InputPattern) { DataContext = editorViewModel };
+            SetValueEditorPosition(valueEditor, variableElement, editorViewModel.Width, editorViewModel.Height);
 
             // Values are written back only when the dialog is confirmed. Fixation is set before
             // the value so the new value is applied under the chosen pin state.
