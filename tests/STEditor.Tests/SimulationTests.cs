@@ -240,7 +240,7 @@ public class SimulationTests
     {
         const string code = "FUNCTION_BLOCK Holder\r\nVAR_INPUT\r\n    k : BOOL;\r\nEND_VAR\r\n" +
                             "VAR\r\n    inner : Inner;\r\nEND_VAR\r\n" +
-                            "inner(x := k); // inner.y\r\nk := inner.y OR inner.buf[1];\r\nEND_FUNCTION_BLOCK";
+                            "inner(x := k); // inner.y\r\nk := inner.z AND k OR inner.y OR inner.buf[1];\r\nEND_FUNCTION_BLOCK";
         var arrayType = new ArrayType(StType.Bool, [new ArrayRange(0, 1)]);
         var fb = new SimulatedFunctionBlockData([new("k", StType.Bool, "1.0", false)],
             new Dictionary<string, IReadOnlyList<SimulatedFbVariableData>>
@@ -254,7 +254,7 @@ public class SimulationTests
         Assert.Equal("FUNCTION_BLOCK Holder\r\nVAR_INPUT\r\n    k<BooleanVariable>1.0</BooleanVariable> : BOOL;\r\nEND_VAR\r\n" +
                      "VAR\r\n    inner : Inner;\r\nEND_VAR\r\n" +
                      "inner(x<BooleanVariable>2.0</BooleanVariable> := k<BooleanVariable>1.0</BooleanVariable>); // inner.y\r\n" +
-                     "k<BooleanVariable>1.0</BooleanVariable> := inner.y<BooleanVariable>2.1</BooleanVariable> OR " +
+                     "k<BooleanVariable>1.0</BooleanVariable> := inner.z AND k<BooleanVariable>1.0</BooleanVariable> OR inner.y<BooleanVariable>2.1</BooleanVariable> OR " +
                      "inner.buf[1]<BooleanArrayElement>2.2[1]</BooleanArrayElement>;\r\nEND_FUNCTION_BLOCK",
             result.CodeWithTags);
         Assert.Equal(("2.2", "1"), result.ArrayElementInvocations.Select(e => (e.VariableUniqueAttribute, e.IndexerUniqueAttribute)).Single());

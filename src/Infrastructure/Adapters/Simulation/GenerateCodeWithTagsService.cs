@@ -223,6 +223,10 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
                                 processedCode.Append(TagVariable(nestedVariable.UniqueAttribute, nestedVariable.Type));
                                 break;
                             }
+
+                            // A member that is not tracked ends the scan at its own name.
+                            if (!AreEqual(tokens[i].Value, DotToken))
+                                break;
                         }
 
                         continue; // fb.nestedFb.variable
