@@ -318,15 +318,16 @@ public class MultieditBehavior : Behavior<TextEditor>
         base.OnAttached();
 
         AssociatedObject.DocumentChanged += OnDocumentChanged;
+        // A document set before attaching raises no DocumentChanged, so its segments are built here.
+        OnDocumentChanged(AssociatedObject, EventArgs.Empty);
     }
 
     protected override void OnDetaching()
     {
         base.OnDetaching();
 
-        // Keyboard and caret handlers are not removed here; only the paste handler and the
-        // renderer are.
-        DataObject.RemovePastingHandler(AssociatedObject, OnPaste);
+        AssociatedObject.DocumentChanged -= OnDocumentChanged;
+        DetachFromEditEvents();
         AssociatedObject.TextArea.TextView.BackgroundRenderers.Remove(_renderer);
         _renderer = null;
         _selectionSegments?.Clear();
