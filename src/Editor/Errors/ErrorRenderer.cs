@@ -161,11 +161,10 @@ public class ErrorRenderer : IBackgroundRenderer
          // update the ending time of top
          else if (top.EndOffset < arr[i].EndOffset)
          {
-            // Widening the top segment changes a segment that the renderer's collection still
-            // holds, so the merged end can stay until Errors is set again.
-            top.EndOffset = arr[i].EndOffset;
+            // The widened top is a new segment, so the ones the renderer's collection holds keep
+            // their range.
             s.Pop();
-            s.Push(top);
+            s.Push(new TextSegment { StartOffset = top.StartOffset, EndOffset = arr[i].EndOffset });
          }
       }
 

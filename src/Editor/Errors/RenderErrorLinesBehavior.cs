@@ -50,9 +50,11 @@ namespace Jalmenex.STEditor.Editor.Errors
         {
             // make sure the renderer is reset when the old document changes
             AssociatedObject.TextArea.TextView.BackgroundRenderers.Remove(_renderer);
-            // Segments are tied to one document, so a new document needs a new renderer; the
-            // errors it held are not carried over until Errors is set again.
+            // Segments are tied to one document, so a new document needs a new renderer; the bound
+            // errors are handed on to it.
             _renderer = new ErrorRenderer(AssociatedObject.Document);
+            if (Errors != null)
+                _renderer.Errors = Errors;
             AssociatedObject.TextArea.TextView.BackgroundRenderers.Add(_renderer);
         }
 
