@@ -60,8 +60,8 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Snippets
 
         /// <summary>
         /// The text is scanned from the end, and the first marker found wins: "///", "&lt;/",
-        /// "&lt;" or "&gt;". The "///" check reads i-1 and i-2, so a '/' at index 0 or 1 would fall
-        /// outside the string unless the text starts with a marker found earlier in the scan.
+        /// "&lt;" or "&gt;". The "///" and "&lt;/" checks read i-1 and i-2 only where they lie inside
+        /// the string.
         /// </summary>
         private static string GetLastKnownSymbolFrom(string textBeforeInLine)
         {
@@ -74,14 +74,14 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Snippets
             {
                 // "///" is tested before "</" and "<" so that a documentation prefix is reported
                 // as a whole and not as a lone slash.
-                if (textBeforeInLine[i] == '/' && textBeforeInLine[i - 1] == '/' && textBeforeInLine[i - 2] == '/')
+                if (i >= 2 && textBeforeInLine[i] == '/' && textBeforeInLine[i - 1] == '/' && textBeforeInLine[i - 2] == '/')
                 {
                     return textBeforeInLine.Substring(i - 2, Documentation.Length);
                 }
 
                 // "</" is tested before the plain "<" check, so a closing tag is not reported as
                 // an opening bracket.
-                if (textBeforeInLine[i] == '/' && textBeforeInLine[i - 1] == '<')
+                if (i >= 1 && textBeforeInLine[i] == '/' && textBeforeInLine[i - 1] == '<')
                 {
                     return textBeforeInLine.Substring(i - 1, CloseTag.Length);
                 }

@@ -66,9 +66,10 @@ public class SnippetCompletionData : ICompletionData
 
         textArea.Document.Replace(replaceOffset.offset, replaceOffset.length, GetSnippetWithPadding(identation), OffsetChangeMappingType.CharacterReplace);
 
-        // Column inside the line: the replacement start relative to the line start, plus the
-        // selection start. Line and row are combined because the snippet may span rows.
-        var startOffset = replaceOffset.offset  - line.Offset + start;
+        // Column inside the line: the replacement start relative to the line start on the first
+        // row, or the padding of a later row, plus the selection start. Line and row are combined
+        // because the snippet may span rows.
+        var startOffset = (row == 0 ? replaceOffset.offset  - line.Offset : identation) + start;
         var startSelection = new TextViewPosition(line.LineNumber + row, startOffset);
         var endSelection = new TextViewPosition(line.LineNumber + row, startOffset + length);
 
