@@ -177,8 +177,6 @@ public class CompilationUnitUpdatedEventHandler : IDomainEventHandler<Compilatio
                 throw new InvalidOperationException();
             }
 
-            var functionBlock = functionBlockDocumentation;
-
             // Only the latest invocation change counts; its invoked names map to distinct source
             // file ids, and with no such event the invocation list is null.
             var lastUnitInvocationsChanged =
@@ -190,7 +188,7 @@ public class CompilationUnitUpdatedEventHandler : IDomainEventHandler<Compilatio
             _outputAdapter.NotifyOnFunctionBlockChanged(new FunctionBlockData(
                                                             CompilationUnitData.Create(updatedUnit,
                                                                 userSourceDocument.Code),
-                                                            functionBlock,
+                                                            functionBlockDocumentation,
                                                             functionBlockInvocations?.ToArray()));
         };
 
@@ -217,8 +215,6 @@ public class CompilationUnitUpdatedEventHandler : IDomainEventHandler<Compilatio
                 throw new InvalidOperationException();
             }
 
-            var function = functionDocumentation;
-
             var lastUnitInvocationsChanged =
                 _eventStore.ExtractAllEventsByAggregate<UnitInvocationsChanged>(updatedUnit).LastOrDefault();
             var functionInvocations =
@@ -226,9 +222,8 @@ public class CompilationUnitUpdatedEventHandler : IDomainEventHandler<Compilatio
                                           .Distinct();
 
             _outputAdapter.NotifyOnFunctionChanged(new FunctionData(
-                                                       Jalmenex.STLanguage.Application.BoundaryObjects.
-                                                           CompilationUnitData.Create(updatedUnit,
-                                                               userSourceDocument.Code), function,
+                                                       CompilationUnitData.Create(updatedUnit,
+                                                           userSourceDocument.Code), functionDocumentation,
                                                        functionInvocations?.ToArray()));
         };
 

@@ -50,12 +50,12 @@ namespace Jalmenex.STEditor.ApplicationLayer
 
             // Splits on whether the symbol lives in the file being edited; the key is true for
             // that file and false for all others.
-            var groupsByConstraints = elementsToRename.GroupBy(e => e.ParentSourceFileId == sourceFieldId).ToList();
+            var groupsByIsInActiveFile = elementsToRename.GroupBy(e => e.ParentSourceFileId == sourceFieldId).ToList();
             
-            var selectionsInActiveEditor = groupsByConstraints.Where(e => e.Key).SelectMany(e => e).Select(SegmentFromSymbol);
+            var selectionsInActiveEditor = groupsByIsInActiveFile.Where(e => e.Key).SelectMany(e => e).Select(SegmentFromSymbol);
             // Symbols outside the active file are regrouped per file so each editor gets only its
             // own segments.
-            var selectionsInOtherEditors = groupsByConstraints.Where(g => !g.Key).SelectMany(g => g)
+            var selectionsInOtherEditors = groupsByIsInActiveFile.Where(g => !g.Key).SelectMany(g => g)
                 .GroupBy(s => s.ParentSourceFileId)
                 .Select(g => new TextSelectionsInFile(g.Select(SegmentFromSymbol), g.Key));
             presenter.SelectCodeSegments(selectionsInActiveEditor, selectionsInOtherEditors);

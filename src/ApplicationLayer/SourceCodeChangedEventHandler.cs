@@ -72,8 +72,8 @@ public class SourceCodeChangedEventHandler {
 
             // The handler stays registered only for the duration of this compilation and is
             // removed when the method returns.
-            using var registration = DomainTemplates.DomainEvents.RegisterHandler<CompilationUnitUpdatedEvent>(
-                event1 => _unitUpdatedEventHandler.Handle(event1));
+            using var registration = DomainEvents.RegisterHandler<CompilationUnitUpdatedEvent>(
+                updatedEvent => _unitUpdatedEventHandler.Handle(updatedEvent));
             var result = await _compilationModule.UpdateUnit(@event.CompilationUnitId, @event.SourceCode, _unitUpdatedEventHandler, cancellationToken);
 
             // Snippets are offered only after a single-character insertion, not after pastes or
@@ -95,20 +95,19 @@ public class SourceCodeChangedEventHandler {
         var rootNode = syntaxTree.RootNodes.FirstOrDefault();
         if (rootNode == null) return;
 
-        // Despite its name, this picks the shortest node covering the caret, the innermost match;
-        // the first such node in depth-first order wins ties. With no match the root is used.
-        SyntaxNode FindLongestNode(SyntaxNode node) {
-            var nodesInPosition = GetAllNodes(node).Where(item => item.InnerNode.IsAtPosition(@event.CaretOffset));
-            var sourceCodeChangedEventArgs = nodesInPosition.ToList();
-            if (!sourceCodeChangedEventArgs.Any()) {
+        // Picks the shortest node covering the caret, the innermost match; the first such node in
+        // depth-first order wins ties. With no match the root is used.
+        SyntaxNode FindInnermostNode(SyntaxNode node) {
+            var nodesAtCaret = GetAllNodes(node).Where(item => item.InnerNode.IsAtPosition(@event.CaretOffset)).ToList();
+            if (!nodesAtCaret.Any()) {
                 return node;
             }
 
-            var minLength = sourceCodeChangedEventArgs.Min(item => item.InnerNode.Length);
-            return sourceCodeChangedEventArgs.FirstOrDefault(item => item.InnerNode.Length == minLength);
+            var minLength = nodesAtCaret.Min(item => item.InnerNode.Length);
+            return nodesAtCaret.FirstOrDefault(item => item.InnerNode.Length == minLength);
         }
 
-        var foundNode = FindLongestNode(rootNode);
+        var foundNode = FindInnermostNode(rootNode);
         var snippetsDataset = _snippetsProvider.GetSnippets(foundNode, unit);
         _editorPresenter.ShowSnippets(snippetsDataset, @event.NewText, @event.SourceCode, @event.CaretOffset, foundNode);
     }

@@ -24,9 +24,9 @@ public sealed class SwitchToEditorModeService {
     /// </summary>
     public void SetEditorMode() {
         // Copied into a list first so the set of ids cannot change while errors are cleared.
-        var compilationUnits = _simulationEditor.GetOpenEditorCompilationUnitIds().ToList();
+        var sourceFileIds = _simulationEditor.GetOpenEditorCompilationUnitIds().ToList();
 
-        foreach (var sourceFileId in compilationUnits) {
+        foreach (var sourceFileId in sourceFileIds) {
             ClearDisplayedErrors(sourceFileId);
         }
         

@@ -12,7 +12,6 @@ using Jalmenex.STLanguage.Domain.Compilation;
 using Jalmenex.STLanguage.Domain.Simulation;
 using Jalmenex.STLanguage.Domain.SyntaxTree;
 using StParser;
-using StParser.Types;
 using Jalmenex.STEditor.Properties;
 
 namespace Jalmenex.STEditor.ApplicationLayer.Simulation
@@ -27,12 +26,12 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
         private readonly ISourceDocumentRepository _sourceDocumentRepository;
         private readonly FbInstanceIdGenerator _fbInstanceIdGenerator;
 
-        public SwitchToSimulationModeService(IProgramBuilder programBuilder, ISimulationEditor editorPresenterManager,
+        public SwitchToSimulationModeService(IProgramBuilder programBuilder, ISimulationEditor simulationEditor,
             IUnitRepository unitRepository, ISimulationEnvironmentRepository simulationEnvironmentRepository, IGenerateCodeWithTagsService generateCodeWithTagsService,
             ISourceDocumentRepository sourceDocumentRepository, FbInstanceIdGenerator fbInstanceIdGenerator)
         {
             _programBuilder = programBuilder;
-            _simulationEditor = editorPresenterManager;
+            _simulationEditor = simulationEditor;
             _unitRepository = unitRepository;
             _simulationEnvironmentRepository = simulationEnvironmentRepository;
             _generateCodeWithTagsService = generateCodeWithTagsService;
@@ -190,7 +189,7 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
                     _ => throw new InvalidOperationException(nameof(variable))
                 };
 
-            var inputVariables = function!.Arguments.Select(input =>
+            var inputVariables = function.Arguments.Select(input =>
                 SpecifySimulationVariable(input.Type, function.Name, input.Name));
 
             var localVariables = function.Locals.Select(variable =>
@@ -278,8 +277,7 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
                     // instance variable's value and then used as the owner id for that unit's own
                     // variables, which ties the two together.
                     var variableFbInstanceId = _fbInstanceIdGenerator.GenerateNextId();
-                    var tstVar = CreateFbInstanceVariable(unit, variable, variableFbInstanceId, instanceId);
-                    environment.AddFunctionBlockVariable(tstVar);
+                    environment.AddFunctionBlockVariable(CreateFbInstanceVariable(unit, variable, variableFbInstanceId, instanceId));
                     // The type name must resolve to exactly one unit. SingleOrDefault throws if
                     // there are several, and no match throws as well.
                     var fbUnit = _unitRepository.LoadByName(variable.Type.Name).SingleOrDefault() ?? throw new InvalidOperationException();

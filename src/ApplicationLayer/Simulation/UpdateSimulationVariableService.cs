@@ -76,18 +76,18 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
 
             if (TryLoadFunctionBlockVariable(environment, variableUniqueAttribute, out var fbVariable))
             {
-                if (fbVariable is SimulationFunctionBlockArrayVariable simpleFbVariable)
+                if (fbVariable is SimulationFunctionBlockArrayVariable fbArrayVariable)
                 {
-                    simpleFbVariable.UpdateDisplayedValueByIndex(newValue, elementIndex);
+                    fbArrayVariable.UpdateDisplayedValueByIndex(newValue, elementIndex);
                     return;
                 }
             }
 
             if (TryLoadFunctionVariable(environment, variableUniqueAttribute, out var functionVariable))
             {
-                if (functionVariable is SimulationFunctionArrayVariable simpleFunctionVariable)
+                if (functionVariable is SimulationFunctionArrayVariable functionArrayVariable)
                 {
-                    simpleFunctionVariable.SetUserValueByIndex(newValue, elementIndex);
+                    functionArrayVariable.SetUserValueByIndex(newValue, elementIndex);
                     return;
                 }
             }
@@ -178,15 +178,15 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
 
             if (TryLoadFunctionBlockVariable(environment, variableUniqueAttribute, out var fbVariable))
             {
-                if (fbVariable is SimulationFunctionBlockArrayVariable simpleFbVariable)
+                if (fbVariable is SimulationFunctionBlockArrayVariable fbArrayVariable)
                 {
                     if (isFixed)
                     {
-                        simpleFbVariable.FixValueByIndex(elementIndex);
+                        fbArrayVariable.FixValueByIndex(elementIndex);
                     }
                     else
                     {
-                        simpleFbVariable.UnfixValueByIndex(elementIndex);
+                        fbArrayVariable.UnfixValueByIndex(elementIndex);
                     }
                     return;
                 }
@@ -194,9 +194,9 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
 
             if (TryLoadFunctionVariable(environment, variableUniqueAttribute, out var functionVariable))
             {
-                if (functionVariable is SimulationFunctionArrayVariable simpleFunctionVariable)
+                if (functionVariable is SimulationFunctionArrayVariable functionArrayVariable)
                 {
-                    simpleFunctionVariable.UpdateValueFixationByIndex(elementIndex, isFixed);
+                    functionArrayVariable.UpdateValueFixationByIndex(elementIndex, isFixed);
                     return;
                 }
             }
@@ -205,9 +205,9 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
         }
 
         /// <summary>
-        /// Reads the attribute as "variableId.functionBlockId". For example, "3.7" looks up
-        /// variable 3 in function block 7. Both parts must parse as int, so a name-based attribute
-        /// such as "Main.x" returns false here.
+        /// Reads the attribute as "fbInstanceId.variableIndex". For example, "7.3" looks up
+        /// variable 3 of function block instance 7. Both parts must parse as int, so a name-based
+        /// attribute such as "Main.x" returns false here.
         /// </summary>
         private static bool TryLoadFunctionBlockVariable(
             SimulationEnvironment environment,
@@ -216,9 +216,9 @@ namespace Jalmenex.STEditor.ApplicationLayer.Simulation
         {
             var attributes = GetAttributes(variableUniqueAttribute);
 
-            if (attributes != null && int.TryParse(attributes[0], out var functionBlockVariableId) && int.TryParse(attributes[1], out var functionBlockId))
+            if (attributes != null && int.TryParse(attributes[0], out var fbInstanceId) && int.TryParse(attributes[1], out var variableIndex))
             {
-                var identifier = new FbVariableIdentificator(functionBlockId, functionBlockVariableId);
+                var identifier = new FbVariableIdentificator(variableIndex, fbInstanceId);
                 // Any exception from the environment lookup counts as "not found", so the caller
                 // can still try the function path.
                 try

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using ICSharpCode.AvalonEdit;
 using ICSharpCode.AvalonEdit.Document;
-using ICSharpCode.AvalonEdit.Editing;
 using Microsoft.Xaml.Behaviors;
 
 namespace Jalmenex.STEditor.Editor.Behaviors;
@@ -105,8 +104,7 @@ public class TextSelectionBehavior : Behavior<TextEditor>
         
         // StartSelectionOrSetEndpoint builds a selection from begin to end on the existing
         // selection.
-        Selection selection = self.TextArea.Selection.StartSelectionOrSetEndpoint(begin, end);
-        self.TextArea.Selection = selection;
+        self.TextArea.Selection = self.TextArea.Selection.StartSelectionOrSetEndpoint(begin, end);
     }
 
     protected override void OnAttached()

@@ -53,16 +53,16 @@ public class MultieditBehavior : Behavior<TextEditor>
         var behavior = (MultieditBehavior)d;
 
         // Only TextSegment items are kept; any other ISegment is silently dropped.
-        var newValue = ((IEnumerable<ISegment>)e.NewValue).OfType<TextSegment>();
+        var newSegments = ((IEnumerable<ISegment>)e.NewValue).OfType<TextSegment>();
 
         // An empty set never starts a session, so assigning an empty Selections does not end a
         // running one.
-        if (!newValue.Any())
+        if (!newSegments.Any())
             return;
 
         // This assumes DocumentChanged has already created the collection; before that,
         // _selectionSegments is null.
-        foreach (var segment in newValue)
+        foreach (var segment in newSegments)
             behavior._selectionSegments.Add(segment);
 
         // The first segment's text is saved so that Escape can restore it; all segments are
@@ -143,7 +143,7 @@ public class MultieditBehavior : Behavior<TextEditor>
     {
         // The caret offset is kept relative to the segment start, so it lands in the same place
         // after every segment is rewritten.
-        var caretIndent = editor.SelectionLength != 0
+        var caretOffsetInSegment = editor.SelectionLength != 0
             ? editor.SelectionStart - segment.Offset
             : editor.CaretOffset - segment.Offset;
 
@@ -158,7 +158,7 @@ public class MultieditBehavior : Behavior<TextEditor>
             // textLengthDelta moves the caret past inserted text, or back by 1 for Backspace. For
             // example, typing "x" at offset 2 inside a segment starting at 10 puts the caret at
             // 13.
-            editor.CaretOffset = segment.Offset + caretIndent + textLengthDelta;
+            editor.CaretOffset = segment.Offset + caretOffsetInSegment + textLengthDelta;
         }
         finally
         {
