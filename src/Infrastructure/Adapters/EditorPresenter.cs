@@ -264,7 +264,7 @@ public sealed class EditorPresenter : IEditorPresenter
     /// </summary>
     private static IFindTextInStatementService CreateFindTextInStatementServiceBy(ISyntaxNode statementUnderCaret)
     {
-        IFindTextInStatementService findTextInStatementService = statementUnderCaret switch 
+        return statementUnderCaret switch 
         {
             DocumentationLineStatement => new FindTextInDocumentationLineStatementService(),
 
@@ -278,7 +278,5 @@ public sealed class EditorPresenter : IEditorPresenter
 
             _ => new DefaultFindTextInStatementService()
         };
-        
-        return findTextInStatementService;
     }
 }

@@ -151,12 +151,9 @@ internal class EditorPresenterManager : IEditorPresenterManager, IEditSourceCode
         // the value, so duplicates are all updated.
         for (var i = 0; i < variablesData.VariableValues.Count; i++)
         {
-            // Copies the loop index so each lambda reads the index of its own iteration rather
-            // than a shared variable.
-            var i1 = i;
             editorPresenter.SimulationVariablesViewModels.Where(item =>
-                    item.VariableUniqueAttribute.Equals(variablesData.VariableUniqueAttributes[i1])).ForEach(item =>
-                item.UpdateDisplayedValue(variablesData.VariableValues[i1]));
+                    item.VariableUniqueAttribute.Equals(variablesData.VariableUniqueAttributes[i])).ForEach(item =>
+                item.UpdateDisplayedValue(variablesData.VariableValues[i]));
         }
     }
 

@@ -143,7 +143,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
                 UndoCommand c => HandleUndo(c),
                 RedoCommand c => HandleRedo(c),
                 NavigateCommand c => HandleNavigateCommand(c),
-                VerifyCompilationUnitBeforeExportingCommand c => HandleGetNestedCompilationUnitCommand(c),
+                VerifyCompilationUnitBeforeExportingCommand c => HandleVerifyCompilationUnitBeforeExporting(c),
                 AddUnitsCommand c => HandleAddUnitsCommand(c),
                 LockEditorsCommand => HandleLockEditorsCommand(),
                 UnlockEditorsCommand => HandleUnlockEditorsCommand(),
@@ -164,7 +164,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
             return SuccessfulResult.Instance;
         }
 
-        private CommandResult HandleGetNestedCompilationUnitCommand(VerifyCompilationUnitBeforeExportingCommand command)
+        private CommandResult HandleVerifyCompilationUnitBeforeExporting(VerifyCompilationUnitBeforeExportingCommand command)
         {
             // Each error unit id must be GUID text; any other string makes Guid.Parse throw
             // FormatException out of this handler.
@@ -207,9 +207,9 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
             return SuccessfulResult.Instance;
         }
 
-        private CommandResult HandleBeginObserveFunctionUsages(BeginObserveFunctionUsagesCommand checkFunctionUsageCommand)
+        private CommandResult HandleBeginObserveFunctionUsages(BeginObserveFunctionUsagesCommand beginObserveFunctionUsagesCommand)
         {
-            string functionFileId = checkFunctionUsageCommand.FunctionId.ToString();
+            string functionFileId = beginObserveFunctionUsagesCommand.FunctionId.ToString();
             UnitInvocationData invocationData = _findUnitUsagesService.FindFunctionUsages(functionFileId);
             // Symbols and TextLines are paired by index, so TextLines needs at least as many
             // entries as Symbols.
@@ -217,9 +217,9 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
                 .Select((t, i) => Translator.To(t, invocationData.TextLines[i])));
         }
 
-        private CommandResult HandleBeginObserveFunctionBlockUsages(BeginObserveFunctionBlockUsagesCommand checkFunctionUsageCommand)
+        private CommandResult HandleBeginObserveFunctionBlockUsages(BeginObserveFunctionBlockUsagesCommand beginObserveFunctionBlockUsagesCommand)
         {
-            string functionBlockFileId = checkFunctionUsageCommand.FunctionBlockId.ToString();
+            string functionBlockFileId = beginObserveFunctionBlockUsagesCommand.FunctionBlockId.ToString();
             UnitInvocationData invocationData = _findUnitUsagesService.FindFunctionBlockUsages(functionBlockFileId);
             return new GetUnitUsagesResult(invocationData.Symbols
                 .Select((t, i) => Translator.To(t, invocationData.TextLines[i])));
@@ -386,9 +386,8 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
 
         private CommandResult HandleRemoveFunctionBlock(RemoveFunctionBlockCommand removeFunctionBlockCommand)
         {
-            string ftId = removeFunctionBlockCommand.FunctionBlockId.ToString();
             // Exceptions from removal propagate to the caller here.
-            _removeStElementService.RemoveElementById(ftId, _unitUpdatedEventHandler);
+            _removeStElementService.RemoveElementById(removeFunctionBlockCommand.FunctionBlockId.ToString(), _unitUpdatedEventHandler);
             return SuccessfulResult.Instance;
         }
 
@@ -519,7 +518,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
                 functionData.UnitData.Name);
         }
 
-        private CreateFunctionBlockResult HandleCreateFunctionBlock(CreateFunctionBlockCommand c)
+        private CreateFunctionBlockResult HandleCreateFunctionBlock(CreateFunctionBlockCommand command)
         {
             var fileId = Guid.NewGuid();
             string unitUniqueId = fileId.ToString();
@@ -569,8 +568,8 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
 
         private CommandResult HandleAddUnitsCommand(AddUnitsCommand command)
         {
-            var functions = command.Functions.Select(fsc => new UserSourceDocument(fsc.Document.SourceCode, fsc.SourceFileId.ToString(), fsc.Document.Name));
-            var functionBlocks = command.FunctionBlocks.Select(fbsc => new UserSourceDocument(fbsc.Document.SourceCode, fbsc.SourceFileId.ToString(), fbsc.Document.Name));
+            var functions = command.Functions.Select(function => new UserSourceDocument(function.Document.SourceCode, function.SourceFileId.ToString(), function.Document.Name));
+            var functionBlocks = command.FunctionBlocks.Select(functionBlock => new UserSourceDocument(functionBlock.Document.SourceCode, functionBlock.SourceFileId.ToString(), functionBlock.Document.Name));
 
             var functionAddedEventHandler = new FunctionAddedEventHandler(_programBuilder, _unitRepository, _editorPresenterManager, _messenger);
             var functionBlockAddedEventHandler = new FunctionBlockAddedEventHandler(_programBuilder, _unitRepository, _editorPresenterManager, _messenger);
@@ -608,8 +607,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters
 
             HostedEditorViewModel hostedEditorViewModel = new(editorPresenter, errorsListViewModel);
 
-            var editorView= _viewFactory.CreateEditorView(hostedEditorViewModel, editorPresenter);
-            return editorView;
+            return _viewFactory.CreateEditorView(hostedEditorViewModel, editorPresenter);
         }
     }
 }

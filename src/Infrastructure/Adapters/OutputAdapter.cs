@@ -20,9 +20,9 @@ internal class OutputAdapter : IOutputAdapter
 
     public void NotifyOnUndoRedoChanged(string unitUniqueId, bool canUndo, bool canRedo)
     {
-        var moduleId = Guid.Parse(unitUniqueId);
-        _eventAggregator.Publish(new AvailabilityOfRedoChangedEvent(moduleId, canRedo));
-        _eventAggregator.Publish(new AvailabilityOfUndoChangedEvent(moduleId, canUndo));
+        var unitId = Guid.Parse(unitUniqueId);
+        _eventAggregator.Publish(new AvailabilityOfRedoChangedEvent(unitId, canRedo));
+        _eventAggregator.Publish(new AvailabilityOfUndoChangedEvent(unitId, canUndo));
     }
 
     public void RequestNavigationToFunction(string targetSourceUniqueId, NavigationData navigationData)

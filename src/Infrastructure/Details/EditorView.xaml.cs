@@ -132,8 +132,8 @@ namespace Jalmenex.STEditor.Infrastructure.Details
     private void OnTextEditorPreviewKeyDown(object sender, KeyEventArgs e)
     {
       // HasFlag also accepts Ctrl+Shift+C or Ctrl+Alt+C as a copy.
-      bool isScopeNotSatisfied = e.Key != Key.C || !Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
-      if (isScopeNotSatisfied)
+      bool isNotCopyShortcut = e.Key != Key.C || !Keyboard.Modifiers.HasFlag(ModifierKeys.Control);
+      if (isNotCopyShortcut)
         return;
       InterceptCopy();
       // Marked handled so the editor does not also copy and overwrite the stripped clipboard text.

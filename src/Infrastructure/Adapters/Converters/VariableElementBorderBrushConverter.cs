@@ -10,7 +10,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Converters
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is not VariableValueState visibleVariable)
+            if (value is not VariableValueState state)
             {
                 // Anything other than a VariableValueState, including null, gets a black border
                 // instead of an error.
@@ -20,7 +20,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Converters
             Color color;
             // Fixed and PartiallyFixed share the same blue, so the border alone cannot tell them
             // apart.
-            switch(visibleVariable)
+            switch(state)
             {
                 case VariableValueState.Default:
                     color = Color.FromRgb(0xAC, 0xAC, 0xAC);

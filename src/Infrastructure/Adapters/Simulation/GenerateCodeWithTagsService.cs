@@ -274,25 +274,25 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
 
         private static IEnumerable<Token> TokenizeCode(string sourceCode)
         {
-            var splittedLines = new List<Token>();
+            var tokens = new List<Token>();
 
             var lines = sourceCode.Split(new[] { LineSplitter }, StringSplitOptions.None);
             for (var i = 0; i < lines.Length; ++i)
             {
-                splittedLines.AddRange(TokenizeLine(lines[i], i));
+                tokens.AddRange(TokenizeLine(lines[i], i));
                 if (i < lines.Length - 1)
-                    splittedLines.Add(new Token(LineSplitter, i));
+                    tokens.Add(new Token(LineSplitter, i));
             }
 
-            return splittedLines;
+            return tokens;
         }
 
         private static IEnumerable<Token> TokenizeLine(string line, int lineNumber)
         {
             const string TokenSplitterRegex = @"(\w+|\W)";
 
-            var expr = new Regex(TokenSplitterRegex);
-            foreach (Match match in expr.Matches(line))
+            var tokenSplitter = new Regex(TokenSplitterRegex);
+            foreach (Match match in tokenSplitter.Matches(line))
                 yield return new Token(match.Value, lineNumber);
         }
 
@@ -303,7 +303,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
                    && AreEqual(tokens[index + 1].Value, CommentSectionStart); // '//' tokens
         }
 
-        private static void SkipLine(StringBuilder processedLine, IReadOnlyList<Token> tokens, int lineNumber, ref int index)
+        private static void SkipLine(StringBuilder processedCode, IReadOnlyList<Token> tokens, int lineNumber, ref int index)
         {
             for (++index; index < tokens.Count; ++index)
             {
@@ -313,7 +313,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
                     break;
                 }
 
-                processedLine.Append(tokens[index].Value);
+                processedCode.Append(tokens[index].Value);
             }
         }
 
@@ -540,9 +540,9 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
 
             bool IsUsingAnotherVariableIndex()
             {
-                if (variables.TryGetValue(elementIndex.ToLower(), out var arrayIndex)
-                    && !(arrayIndex.Type is ArrayType) //No es un array
-                    && (indexerUniqueAttribute = arrayIndex.UniqueAttribute) != null)
+                if (variables.TryGetValue(elementIndex.ToLower(), out var indexVariable)
+                    && !(indexVariable.Type is ArrayType) //No es un array
+                    && (indexerUniqueAttribute = indexVariable.UniqueAttribute) != null)
                     return true;
 
                 return false;
@@ -587,13 +587,13 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
 
                 var fbName = invocationWithFb[0].ToLower(); // No nos importa la instancia del fb, ya que no puede haber dos invocaciones al mismo tiempo
                 var fbVariableName = invocationWithFb[1];
-                var nestedVariables = nestedFbVariables.TryGetValue(fbName, out var variableItems) &&
-                                      variableItems.Any(item => AreEqual(fbVariableName, item.Name));
+                var isNestedFbVariable = nestedFbVariables.TryGetValue(fbName, out var variableItems) &&
+                                         variableItems.Any(item => AreEqual(fbVariableName, item.Name));
 
-                if (nestedVariables)
+                if (isNestedFbVariable)
                     indexerUniqueAttribute = variableItems.First(item => AreEqual(fbVariableName, item.Name)).UniqueAttribute;
 
-                return nestedVariables;
+                return isNestedFbVariable;
             }
 
             // Array[idx]

@@ -251,8 +251,7 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Simulation
             VariableViewModel<uint> indexerVariableViewModel = null;
             // On a failed parse elementIndex is 0, but it is unused then because the indexer view
             // model supplies the index.
-            var parseResult = int.TryParse(indexerUniqueAttribute, out int elementIndex);
-            if (parseResult is false)
+            if (!int.TryParse(indexerUniqueAttribute, out int elementIndex))
             {
                 // The as cast yields null when the indexer is not a uint variable (for example
                 // REAL), and the element then falls back to the fixed index 0.

@@ -35,8 +35,8 @@ public abstract class BaseSnippetsProvider : ISnippetsProvider
         var maxVariableNameLength = outputVariablesLocal.Concat(inputVariablesLocal).Select(item => item.Name.Length).Max();
 
         string Aggregate(IEnumerable<IVariable> variables, string variableType) => variables
-            .Select(iv =>
-                $"{variableType,-11}{iv.Name}: {((object)iv.Type).ToString().PadRight(MinVariableTypeTextLength + maxVariableNameLength - iv.Name.Length)}{CreateDescription(iv.Description)}")
+            .Select(variable =>
+                $"{variableType,-11}{variable.Name}: {variable.Type.ToString().PadRight(MinVariableTypeTextLength + maxVariableNameLength - variable.Name.Length)}{CreateDescription(variable.Description)}")
             .Aggregate((p, c) => p + System.Environment.NewLine + c);
 
         var result = Aggregate(inputVariablesLocal, "VAR_INPUT");
@@ -80,13 +80,13 @@ public abstract class BaseSnippetsProvider : ISnippetsProvider
     /// <returns> Возвращает строку подсказки. </returns>
     protected string CreateFbDescription(FunctionBlockTemplate fb)
     {
-        var fbVariables =
+        var argumentsDescription =
             CreateArgsDescription(fb.InputVariables, fb.OutputVariables);
 
         var fbDescription = CreateDescription(fb.Documentation.Description);
 
         return
-            $"FUNCTION_BLOCK {fb.Name}{fbDescription}{System.Environment.NewLine}{System.Environment.NewLine}{fbVariables}";
+            $"FUNCTION_BLOCK {fb.Name}{fbDescription}{System.Environment.NewLine}{System.Environment.NewLine}{argumentsDescription}";
     }
 
     protected static string CreateDescription(string description)

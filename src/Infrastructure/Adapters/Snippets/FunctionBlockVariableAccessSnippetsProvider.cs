@@ -104,9 +104,9 @@ namespace Jalmenex.STEditor.Infrastructure.Adapters.Snippets
                 yield return From(inputVariable, fbTemplate, SnippetType.FunctionBlockInput);
             }
 
-            foreach (var inputVariable in fbTemplate.OutputVariables)
+            foreach (var outputVariable in fbTemplate.OutputVariables)
             {
-                yield return From(inputVariable, fbTemplate, SnippetType.FunctionBlockOutput);
+                yield return From(outputVariable, fbTemplate, SnippetType.FunctionBlockOutput);
             }
         }
 

@@ -63,9 +63,9 @@ internal class IdentifierInvocationSnippetsProvider : BaseSnippetsProvider
 
     private static bool IsIdentifierInvocation(SyntaxNode node, out string fbInstanceName)
     {
-        if (node.InnerNode is IdentifierInvocationStatement iis)
+        if (node.InnerNode is IdentifierInvocationStatement invocation)
         {
-            fbInstanceName = iis.Name;
+            fbInstanceName = invocation.Name;
             return true;
         }
         fbInstanceName = string.Empty;

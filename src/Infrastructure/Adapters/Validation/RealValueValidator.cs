@@ -35,7 +35,7 @@ internal sealed class RealValueValidator : IValueValidator
 
     private static ValidationResult CheckMoreOneSeparators(string value)
     {
-        var count = value.ToCharArray().Count(item => item == '.' || item == ',');
+        var count = value.ToCharArray().Count(item => item == Dot || item == Comma);
         if (count <= 1)
         {
             return ValidationResult.Success;

@@ -49,9 +49,7 @@ internal sealed class BooleanArrayElementInlineControlGenerator : BaseLineElemen
             };
             SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
-            bool? dialogResult = editor.ShowDialog();
-
-            if (dialogResult != true)
+            if (editor.ShowDialog() != true)
             {
                 return;
             }

@@ -42,8 +42,7 @@ internal sealed class BooleanVariableElementGenerator: BaseLineElementGenerator
             // before it is shown.
             SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
-            var result = editor.ShowDialog();
-            if (result != true)
+            if (editor.ShowDialog() != true)
             {
                 return;
             }

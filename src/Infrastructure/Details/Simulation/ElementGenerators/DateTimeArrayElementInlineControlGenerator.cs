@@ -58,8 +58,7 @@ internal sealed class DateTimeArrayElementInlineControlGenerator: BaseLineElemen
 
             SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
-            var result = editor.ShowDialog();
-            if (result != true)
+            if (editor.ShowDialog() != true)
             {
                 return;
             }

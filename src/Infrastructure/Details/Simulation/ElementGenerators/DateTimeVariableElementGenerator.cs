@@ -47,8 +47,7 @@ internal sealed class DateTimeVariableElementGenerator: BaseLineElementGenerator
             // value editor does not resize with content.
             SetValueEditorPosition(editor, control, editorViewModel.Width, editorViewModel.Height);
 
-            var result = editor.ShowDialog();
-            if (result != true)
+            if (editor.ShowDialog() != true)
             {
                 return;
             }

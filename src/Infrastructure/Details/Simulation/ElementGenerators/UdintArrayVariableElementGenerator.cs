@@ -47,11 +47,11 @@ internal sealed class UdintArrayVariableElementGenerator : BaseLineElementGenera
 
             foreach (var row in arrayVariableEditorViewModel.Rows)
             {
-                var editor = row.ValueEditorViewModel as UdintVariableEditorViewModel;
+                var rowEditorViewModel = row.ValueEditorViewModel as UdintVariableEditorViewModel;
 
                 // RowIndex is the zero-based position into the snapshots, while ElementIndex is
                 // the index passed back on write.
-                editor!.Value = values[row.RowIndex];
+                rowEditorViewModel!.Value = values[row.RowIndex];
                 row.IsFixed = fixation[row.RowIndex];
             }
 
@@ -73,11 +73,11 @@ internal sealed class UdintArrayVariableElementGenerator : BaseLineElementGenera
             {
                 foreach (var row in arrayVariableEditorViewModel.Rows)
                 {
-                    var editor = row.ValueEditorViewModel as UdintVariableEditorViewModel;
+                    var rowEditorViewModel = row.ValueEditorViewModel as UdintVariableEditorViewModel;
 
                     // Every row is written back on confirm, including unchanged ones.
                     variableViewModel.UpdateElementFixation(row.IsFixed, row.ElementIndex);
-                    variableViewModel.UpdateElementValueByIndex(editor!.Value, row.ElementIndex);
+                    variableViewModel.UpdateElementValueByIndex(rowEditorViewModel!.Value, row.ElementIndex);
                 }
             }
         };
