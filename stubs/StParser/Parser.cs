@@ -1031,8 +1031,7 @@ public sealed class Parser
         var unitDocumentation = new List<DocumentationLineStatement>();
         var declarationDocumentation = new Dictionary<DeclarationStatement, List<DocumentationLineStatement>>();
         var looseDocumentation = new Dictionary<VariableStatement, List<DocumentationLineStatement>>();
-        var firstSection = unit.VariableSections.FirstOrDefault();
-        var headerEnd = firstSection?.Offset ?? unit.BodyStart;
+        var headerEnd = unit.VariableSections.FirstOrDefault()?.Offset ?? unit.BodyStart;
 
         foreach (var token in _documentation)
         {

@@ -103,7 +103,7 @@ public sealed class FunctionCallExpression : Expression
 
     public IReadOnlyList<CallArgument> Arguments { get; internal set; } = Array.Empty<CallArgument>();
 
-    public override IEnumerable<ISyntaxNode> Children => Arguments.Select(argument => (ISyntaxNode)argument.Value);
+    public override IEnumerable<ISyntaxNode> Children => Arguments.Select(argument => argument.Value);
 }
 
 public enum BinaryOperator

@@ -18,22 +18,22 @@ public static class LiteralParser
     {
         error = null;
         var clean = text.Replace("_", string.Empty);
-        var hash = clean.IndexOf('#');
+        var hashIndex = clean.IndexOf('#');
         try
         {
-            if (hash < 0)
+            if (hashIndex < 0)
             {
                 return uint.Parse(clean, NumberStyles.None, CultureInfo.InvariantCulture);
             }
 
-            var radix = int.Parse(clean[..hash], CultureInfo.InvariantCulture);
+            var radix = int.Parse(clean[..hashIndex], CultureInfo.InvariantCulture);
             if (radix is not (2 or 8 or 16))
             {
                 error = $"The base {radix} is not supported; use 2, 8 or 16";
                 return null;
             }
 
-            return Convert.ToUInt32(clean[(hash + 1)..], radix);
+            return Convert.ToUInt32(clean[(hashIndex + 1)..], radix);
         }
         catch (OverflowException)
         {

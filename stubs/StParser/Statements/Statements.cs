@@ -32,7 +32,7 @@ public sealed class IdentifierInvocationStatement : Statement
 
     public IReadOnlyList<CallArgument> Arguments { get; internal set; } = Array.Empty<CallArgument>();
 
-    public override IEnumerable<ISyntaxNode> Children => Arguments.Select(argument => (ISyntaxNode)argument.Value);
+    public override IEnumerable<ISyntaxNode> Children => Arguments.Select(argument => argument.Value);
 }
 
 /// <summary>

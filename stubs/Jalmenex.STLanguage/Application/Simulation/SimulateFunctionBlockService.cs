@@ -55,7 +55,7 @@ public sealed class SimulateFunctionBlockService
         return new SimulateFunctionBlockResponse(variables.ToDictionary(variable => variable.Name.Name.ToLowerInvariant(),
             variable => variable switch
             {
-                SimulationFunctionBlockArrayVariable array => (object)array.DisplayedValues,
+                SimulationFunctionBlockArrayVariable array => array.DisplayedValues,
                 SimulationFunctionBlockVariable scalar => scalar.DisplayedValue,
                 _ => throw new InvalidOperationException()
             }));

@@ -44,7 +44,7 @@ public sealed class SimulateFunctionService
             .Take(1 + function.Arguments.Count())
             .Select(variable => variable switch
             {
-                SimulationFunctionArrayVariable array => (object)array.DisplayedValues,
+                SimulationFunctionArrayVariable array => array.DisplayedValues,
                 SimulationFunctionVariable scalar => scalar.DisplayedValue,
                 _ => throw new InvalidOperationException()
             })

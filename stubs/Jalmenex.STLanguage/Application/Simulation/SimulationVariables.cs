@@ -1,6 +1,7 @@
 // Stand-in for the ST language library's simulator: fills an environment with a unit's variables.
 using Jalmenex.STLanguage.Domain.Compilation;
 using Jalmenex.STLanguage.Domain.Simulation;
+using Jalmenex.STLanguage.Domain.Testing.Simulation;
 using StParser.Types;
 
 namespace Jalmenex.STLanguage.Application.Simulation;
@@ -38,7 +39,7 @@ internal static class SimulationVariables
         FbInstanceIdGenerator ids, int depth = 0)
     {
         var template = unit.FunctionBlock ?? throw new InvalidOperationException($"{unit.Name} is not a valid function block");
-        if (depth > 64)
+        if (depth > Interpreter.MaxCallDepth)
         {
             throw new InvalidOperationException($"The function block {unit.Name} contains itself");
         }

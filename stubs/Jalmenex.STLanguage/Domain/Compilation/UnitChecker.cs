@@ -418,7 +418,7 @@ internal sealed class UnitChecker
             case InvalidAssignmentByDotStatement invalid:
             {
                 var template = ResolveInstance(invalid.Name, invalid.NameSpan, quiet: true);
-                if (template?.GetVariable(invalid.MemberName) is { Scope: VariableScope.Input or VariableScope.Output } member)
+                if (template?.GetVariable(invalid.MemberName) is { Scope: VariableScope.Input or VariableScope.Output })
                 {
                     _symbols.Add(new MemberUsageSymbol(invalid.MemberName, invalid.MemberSpan, FileId, template.Name));
                 }
@@ -802,12 +802,12 @@ internal sealed class UnitChecker
     {
         var left = CheckExpression(binary.Left);
         var right = CheckExpression(binary.Right);
-        var symbol = SyntaxPrinter.PrintOperator(binary.Operator);
+        var operatorText = SyntaxPrinter.PrintOperator(binary.Operator);
         var isComparison = binary.Operator is BinaryOperator.Equal or BinaryOperator.NotEqual or BinaryOperator.Less
             or BinaryOperator.LessOrEqual or BinaryOperator.Greater or BinaryOperator.GreaterOrEqual;
         if (left is ArrayType || right is ArrayType)
         {
-            Error(binary.Span, $"'{symbol}' cannot take a whole array; use an element a[i]");
+            Error(binary.Span, $"'{operatorText}' cannot take a whole array; use an element a[i]");
             return null;
         }
 
@@ -821,7 +821,7 @@ internal sealed class UnitChecker
             case BinaryOperator.And or BinaryOperator.Or or BinaryOperator.Xor:
                 if (left == StType.Bool && right == StType.Bool) return StType.Bool;
                 if (IsInteger(left) && IsInteger(right)) return StType.Int;
-                Error(binary.Span, $"{symbol} needs two BOOL or two UDINT values, not {Describe(left)} and {Describe(right)}");
+                Error(binary.Span, $"{operatorText} needs two BOOL or two UDINT values, not {Describe(left)} and {Describe(right)}");
                 return null;
             case BinaryOperator.Equal or BinaryOperator.NotEqual:
                 if ((left == StType.Bool) == (right == StType.Bool)) return StType.Bool;
@@ -829,11 +829,11 @@ internal sealed class UnitChecker
                 return StType.Bool;
             case BinaryOperator.Less or BinaryOperator.LessOrEqual or BinaryOperator.Greater or BinaryOperator.GreaterOrEqual:
                 if (IsNumeric(left) && IsNumeric(right)) return StType.Bool;
-                Error(binary.Span, $"'{symbol}' needs numbers, not {Describe(left)} and {Describe(right)}");
+                Error(binary.Span, $"'{operatorText}' needs numbers, not {Describe(left)} and {Describe(right)}");
                 return StType.Bool;
             default:
                 if (IsNumeric(left) && IsNumeric(right)) return ArithmeticResult(binary.Operator, left, right);
-                Error(binary.Span, $"'{symbol}' needs numbers, not {Describe(left)} and {Describe(right)}");
+                Error(binary.Span, $"'{operatorText}' needs numbers, not {Describe(left)} and {Describe(right)}");
                 return null;
         }
     }

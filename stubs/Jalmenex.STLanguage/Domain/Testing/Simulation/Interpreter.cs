@@ -92,8 +92,7 @@ internal sealed class Interpreter
             if (type is FunctionBlockType functionBlockType)
             {
                 var nestedUnit = FindUnit(functionBlockType.Name, wantFunctionBlock: true);
-                var instanceId = environmentInstanceId(declaration.Name);
-                frame.Instances[declaration.Name] = instanceId is { } id
+                frame.Instances[declaration.Name] = environmentInstanceId(declaration.Name) is { } id
                     ? CreateInstanceFrame(nestedUnit, id, depth + 1)
                     : CreateFrame(nestedUnit, depth + 1, _ => null, _ => null);
             }
