@@ -34,8 +34,6 @@ namespace Jalmenex.STEditor.Tests;
 
 public class EditorTests
 {
-    // job 15: live editing
-
     [Fact]
     public void LiveEditing_ChangeIsCompiledAfterThePause_ErrorsShown_HostHearsDocumentationAndInvocations()
     {
@@ -110,8 +108,6 @@ public class EditorTests
         Assert.Equal((texts[^1], "New."), (function.SourceCode, function.Documentation.Description));
     }
 
-    // job 16: snippets
-
     [Fact]
     public async Task Snippets_OneTypedCharacter_AsksToShowTheSnippetsOfTheNodeUnderTheCaret()
     {
@@ -132,8 +128,6 @@ public class EditorTests
             .GetMethod("CreateFindTextInStatementServiceBy", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [node.InnerNode]));
     }
-
-    // job 17: context menu
 
     [Fact]
     public void ContextMenu_ActionsAtCaret_GoToDefinition_RenameAcrossFilesInOneMultiEdit()
@@ -184,8 +178,6 @@ public class EditorTests
         Assert.IsType<CheckFunctionPasswordCommand>(host.LogicCommands.Last());
         Assert.Empty(counter.EditorViewModel.MultiEditSelections);
     }
-
-    // job 18: error list
 
     [Fact]
     public void ErrorList_ShowsErrorsWithFileNamesAndCounts_FiltersLocal_ChoosingOneNavigates()

@@ -13,7 +13,7 @@ using Xunit;
 namespace Jalmenex.STEditor.Tests;
 
 /// <summary>
-/// One test per host-command job (DESIGN.md "The jobs"), each driven through the start as the host drives it.
+/// One test per host command, each sent through EditorStartup as the host sends it.
 /// </summary>
 public class HostCommandTests
 {

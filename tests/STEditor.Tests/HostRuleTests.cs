@@ -12,7 +12,7 @@ using Xunit;
 namespace Jalmenex.STEditor.Tests;
 
 /// <summary>
-/// The rules and error paths the host-command jobs rest on.
+/// The rules and error paths the host commands rest on.
 /// </summary>
 public class HostRuleTests
 {

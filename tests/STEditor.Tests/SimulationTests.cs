@@ -30,8 +30,6 @@ public class SimulationTests
         END_FUNCTION
         """;
 
-    // job 11: simulation mode
-
     [Fact]
     public void SimulationMode_StepsShowValues_FixedEditStays_ResetAndEditorModeRestore()
     {
@@ -88,10 +86,10 @@ public class SimulationTests
         Assert.Empty(errors.Errors);
     }
 
-    // the simulator's arrays, DT and TIME, and the reset of pins
+    // the simulator's arrays, DT and TIME, and the reset of fixed elements
 
     [Fact]
-    public void SimulationStep_ArraysHoldTheProductOfTheirRanges_DtAndTimeKeepTheirUnits_ResetUnpinsAPartlyPinnedArray()
+    public void SimulationStep_ArraysHoldTheProductOfTheirRanges_DtAndTimeKeepTheirUnits_ResetUnfixesAPartlyFixedArray()
     {
         const string stamp = """
             FUNCTION Stamp : DT
@@ -163,26 +161,26 @@ public class SimulationTests
 
     // UpdateSimulationVariableService's look-ups
 
-    private const string File = "3f2504e0-4f89-11d3-9a0c-0305e82c3301";
+    private const string SourceFileId = "3f2504e0-4f89-11d3-9a0c-0305e82c3301";
     private static readonly ArrayType Udints = new(StType.Int, [new ArrayRange(1, 3)]);
 
     // Variables as SwitchToSimulationModeService creates them: the FB ones in instance 7, at indexes 2 and 3.
     private readonly SimulationFunctionVariable _raw = new(new VariableName("raw", "Scale"), 0u, StType.Int);
     private readonly SimulationFunctionArrayVariable _values = new(new VariableName("values", "Fill"), Udints, new uint[3]);
     private readonly SimulationFunctionBlockVariable _count = new(0u, new FbVariableIdentificator(variableIndex: 2,
-        fbInstanceId: 7), StType.Int, new VariableName("count", "Counter"), File);
+        fbInstanceId: 7), StType.Int, new VariableName("count", "Counter"), SourceFileId);
     private readonly SimulationFunctionBlockArrayVariable _buffer = new(new object[] { 0u, 0u, 0u },
-        new FbVariableIdentificator(variableIndex: 3, fbInstanceId: 7), Udints, new VariableName("buffer", "Holder"), File);
+        new FbVariableIdentificator(variableIndex: 3, fbInstanceId: 7), Udints, new VariableName("buffer", "Holder"), SourceFileId);
 
     [Fact]
     public void UpdateSimulationVariable_FindsFunctionVariableByNameAndFbVariableByInstanceAndIndex()
     {
         var service = VariableService();
 
-        service.SetNewUserValue(3u, File, "Scale.raw");
-        service.FixValue(File, "Scale.raw");
-        service.SetNewUserValue(5u, File, "7.2");
-        service.FixValue(File, "7.2");
+        service.SetNewUserValue(3u, SourceFileId, "Scale.raw");
+        service.FixValue(SourceFileId, "Scale.raw");
+        service.SetNewUserValue(5u, SourceFileId, "7.2");
+        service.FixValue(SourceFileId, "7.2");
 
         Assert.Equal((3u, true), (_raw.UserValue, _raw.IsFixed));
         Assert.Equal((5u, true), (_count.DisplayedValue, _count.IsFixed));
@@ -193,10 +191,10 @@ public class SimulationTests
     {
         var service = VariableService();
 
-        service.SetNewUserValueByIndex(4u, File, "Fill.values", 1);
-        service.FixElementValueByIndex(File, "Fill.values", 1);
-        service.SetNewUserValueByIndex(8u, File, "7.3", 2);
-        service.FixElementValueByIndex(File, "7.3", 2);
+        service.SetNewUserValueByIndex(4u, SourceFileId, "Fill.values", 1);
+        service.FixElementValueByIndex(SourceFileId, "Fill.values", 1);
+        service.SetNewUserValueByIndex(8u, SourceFileId, "7.3", 2);
+        service.FixElementValueByIndex(SourceFileId, "7.3", 2);
 
         Assert.Equal([0u, 4u, 0u], _values.DisplayedValues);
         Assert.Equal([0u, 0u, 8u], _buffer.DisplayedValues);
@@ -209,7 +207,7 @@ public class SimulationTests
     [InlineData("Scale.raw.x")]
     [InlineData("raw")]
     public void UpdateSimulationVariable_UnknownAttributeThrows(string attribute) =>
-        Assert.Throws<InvalidOperationException>(() => VariableService().SetNewUserValue(1u, File, attribute));
+        Assert.Throws<InvalidOperationException>(() => VariableService().SetNewUserValue(1u, SourceFileId, attribute));
 
     // GenerateCodeWithTagsService
 
@@ -219,9 +217,8 @@ public class SimulationTests
         const string code = "FUNCTION Fill : UDINT\r\nVAR_INPUT\r\n    i : UDINT;\r\nEND_VAR\r\n" +
                             "VAR\r\n    arr : ARRAY[1..3] OF UDINT;\r\nEND_VAR\r\n" +
                             "// i := arr[1]\r\narr[i] := 2; (* Fill := i *)\r\nFill := arr[2];\r\nEND_FUNCTION";
-        var arrayType = new ArrayType(StType.Int, [new ArrayRange(1, 3)]);
         var function = new SimulatedFunctionData(new SimulatedFunctionVariableData("Fill", StType.Int, "Fill.Fill", 0u),
-            [new("i", StType.Int, "Fill.i", 0u), new("arr", arrayType, "Fill.arr", new object[] { 0u, 0u, 0u })]);
+            [new("i", StType.Int, "Fill.i", 0u), new("arr", Udints, "Fill.arr", new object[] { 0u, 0u, 0u })]);
 
         var result = new GenerateCodeWithTagsService().GenerateCodeWithTagsForFunction(code, function);
 
@@ -281,7 +278,7 @@ public class SimulationTests
 
     private UpdateSimulationVariableService VariableService()
     {
-        var environment = new SimulationEnvironment([], new Dictionary<int, string>(), new Dictionary<int, string>(), File);
+        var environment = new SimulationEnvironment([], new Dictionary<int, string>(), new Dictionary<int, string>(), SourceFileId);
         environment.AddVariable(_raw);
         environment.AddVariable(_values);
         environment.AddFunctionBlockVariable(_count);
